@@ -1,0 +1,164 @@
+using System;
+using System.Reflection;
+using System.Net;
+using PelnoVik.Tools;
+using System.IO;
+using System.Linq;
+
+namespace PelnoVik
+{
+    public class BrilaVelUpgradeLoader
+    {
+        protected string getLatestLocalDLLPath()
+        {
+            Debug.writeLine("Finding Latest DLL", ErrorLevel.Information, ErrorType.Debugging);
+            String loc = Assembly.GetEntryAssembly().Location;
+            String path = new FileInfo(loc).Directory.FullName;
+            Debug.writeLine("Finding Path " + path, ErrorLevel.Information, ErrorType.Debugging);
+
+            String[] dlls = System.IO.Directory.GetFiles(path, "PelnoVik*.dll", SearchOption.AllDirectories);
+            Debug.writeLine("Found " + dlls.Count() + " Dlls", ErrorLevel.Information, ErrorType.Debugging);
+
+            float maxVersion = 0;
+            string maxDll = "";
+
+            foreach (string dll in dlls)
+            {
+                String name = (new FileInfo(dll)).Name;
+                String version = name.Replace("PelnoVik","").Replace(".dll","");
+                if (version == "") continue;
+                float floatVersion = float.Parse(version);
+                if (floatVersion > maxVersion)
+                {
+                    maxVersion = floatVersion;
+                    maxDll = version;
+                }
+            }
+
+            string pathToMaxDll = path + "\\PelnoVik" + maxDll + ".dll";
+            Debug.writeLine("Found max DLL" + pathToMaxDll, ErrorLevel.Information, ErrorType.Debugging);
+            return pathToMaxDll;
+            
+        }
+
+        public void runLatestUpdater()
+        {
+            String pathToMaxDll = getLatestLocalDLLPath();
+
+            Assembly dll = Assembly.LoadFile(pathToMaxDll);
+            Type SomeTypeObjectType = dll.GetType("PelnoVik.BrilaVelUpgradeLoader");
+            object obj = Activator.CreateInstance(SomeTypeObjectType);
+
+            SomeTypeObjectType.InvokeMember("updateDLL", BindingFlags.InvokeMethod, null, obj, null);
+        }
+
+        public void updateDLL() 
+        {
+            bool useLocal = Config.get("Updater", "useInMemoryDLL", true);
+
+            if (useLocal)
+            {
+                Debug.writeLine("Preventing Update of local dll by config useInMemoryDLL", ErrorLevel.Information, ErrorType.Debugging);
+            }
+            else
+            {
+
+                Debug.writeLine("Updating URL, Writing to harddrive and using memory", ErrorLevel.Information, ErrorType.Debugging);
+                byte[] dllBytes = getlatestOnlineDLL();
+
+                if (dllBytes.Count() == 0) return;
+
+                try
+                {
+                    Debug.writeLine("Writing to harddrive and using memory", ErrorLevel.Information, ErrorType.Network);
+                    Assembly dll = Assembly.Load(dllBytes);
+
+                    Type SomeTypeObjectType = dll.GetType("PelnoVik.BrilaVelProcessorMain");
+                    object obj = Activator.CreateInstance(SomeTypeObjectType);
+
+                    String version = (String)SomeTypeObjectType.InvokeMember("getVersion", BindingFlags.InvokeMethod, null, obj, null);
+
+                    String path = "PelnoVik" + version + ".dll";
+                    if (!System.IO.File.Exists(path))
+                    {
+                        Debug.writeLine("New dll being written to hard drive", ErrorLevel.Information, ErrorType.Unknown);
+                        System.IO.File.WriteAllBytes(path, dllBytes);
+                    }
+                    else
+                    {
+                        Debug.writeLine("New dll already exists", ErrorLevel.Information, ErrorType.Unknown);
+                    }
+                    
+                }
+                catch (Exception e)
+                {
+                    Debug.writeLine("Failed Downloading/Loading DLL", ErrorLevel.Error, ErrorType.Network, e);
+                }
+            }
+        }
+
+        protected byte[] getlatestOnlineDLL()
+        {
+            string url = Config.get("Updater", "url", "http://soap1.example/app/installer/getDLL.php");
+            string fullURL = url + "?version=" + BrilaVelProcessorMain.getVersion();
+            Debug.writeLine("Reading DLL url " + fullURL, ErrorLevel.Information, ErrorType.Network);
+            WebClient webClient = new WebClient();
+
+            byte[] response = webClient.DownloadData(fullURL);
+            Debug.writeLine("DLL Url response data size: "+ (response.Count()/1024), ErrorLevel.Information, ErrorType.Network);
+            return response;
+        }
+
+        public Assembly getLatestProcessor()
+        {
+            bool useLocal = Config.get("Updater", "useInMemoryDLL", true);
+
+            if (useLocal)
+            {
+                try
+                {
+                    byte[] dllBytes = getlatestOnlineDLL();
+
+                    Debug.writeLine("Using in memory DLL loading", ErrorLevel.Information, ErrorType.Network);
+                    return Assembly.Load(dllBytes);
+                }
+                catch (Exception e) 
+                {
+                    Debug.writeLine("Failed Loading Online DLL", ErrorLevel.Error, ErrorType.Unknown, e);
+                }
+                
+            }
+            else
+            {
+                try
+                {
+                    Debug.writeLine("Using local DLL loading", ErrorLevel.Information, ErrorType.Network);
+                    String path = getLatestLocalDLLPath();
+                    return Assembly.LoadFile(path);
+                }
+                catch (Exception e)
+                {
+                    Debug.writeLine("Failed Loading Local DLL", ErrorLevel.Error, ErrorType.Unknown, e);
+                }
+            }
+
+            return null;
+        }
+
+        public void runLatestProcessor(Assembly dll)
+        {
+            try
+            {
+                Debug.writeLine("Executing dll processSingle", ErrorLevel.Information, ErrorType.Unknown);
+                Type SomeTypeObjectType = dll.GetType("PelnoVik.BrilaVelProcessorMain");
+                object obj = Activator.CreateInstance(SomeTypeObjectType);
+
+                SomeTypeObjectType.InvokeMember("processSingle", BindingFlags.InvokeMethod, null, obj, null);
+            }
+            catch (Exception e)
+            {
+                Debug.writeLine("Failed execution latest dll", ErrorLevel.Error, ErrorType.Unknown, e);
+            }
+        }
+    }
+}
