@@ -67,7 +67,7 @@ namespace BrilaVelProcessorService
                 }
                 catch (System.Exception ex)
                 {
-                    Debug.writeLine("BrilaVel Processor Crashed It was handled correctly", ErrorLevel.Informational, ErrorType.Crash, ex);
+                    Debug.writeLine("BrilaVel Processor Crashed It was handled correctly", ErrorLevel.Information, ErrorType.Crash, ex);
                     Thread.Sleep(2000);
                 }
             } while (!exit);

@@ -53,7 +53,7 @@ namespace PelnoVik.Database{
 				// default credentials.
 				throw new Exception("Fatal Error: Cannot configure database");
 			}
-			string connectionLabel=Config.get("FBSQL",connectionKey);
+			string connectionLabel=Config.get("FBSQL",connectionKey,"");
 			// Keys missing from the labelled section keep the field initialiser values.
 			username=Config.get(connectionLabel,"username",username);
 			password=Config.get(connectionLabel,"password",password);

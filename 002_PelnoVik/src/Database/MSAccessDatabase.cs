@@ -65,7 +65,7 @@ namespace PelnoVik.Database
                     ErrorLevel.FatalError, ErrorType.Database);
                 throw new Exception("Fatal Error: Cannot configure database");
             }
-            string configSection = Config.get("MSAccess", configString);
+            string configSection = Config.get("MSAccess", configString, "");
 
             //Load the sections from the configuration file:
             password = Config.get(configSection, "password", password);

@@ -97,7 +97,7 @@ namespace PelnoVik.Database
                 throw new Exception("Fatal Error: Cannot configure database");
             }
 
-            string databaseNickname = Config.get("Mysql", connectionSetting);
+            string databaseNickname = Config.get("Mysql", connectionSetting, "");
 
             server = Config.get(databaseNickname, "server", server);
             port = Config.get(databaseNickname, "port", port);

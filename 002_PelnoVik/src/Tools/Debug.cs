@@ -17,6 +17,19 @@ namespace PelnoVik.Tools
 
     public class Debug
     {
+        /// <summary>
+        /// Output flags for the "stream" setting, with the values BaseConfigOptions documents.
+        /// </summary>
+        public enum Stream
+        {
+            LogFile = 1,
+            InMemory = 2,
+            EventLog = 4,
+            ConsoleWrite = 8,
+            ConsoleWriteAndPause = 16,
+            LoggingServer = 32,
+            Database = 64
+        }
 
         public static string timestampFormat = "yyyyMMddHHmmss";
 

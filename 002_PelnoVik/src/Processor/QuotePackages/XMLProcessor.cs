@@ -100,5 +100,15 @@ namespace PelnoVik.Processor.QuotePackages
         {
             return "";
         }
+
+        public override void syncPurchaseOrders()
+        {
+            //noop
+        }
+
+        public override void mergePriceUpdates()
+        {
+            //noop
+        }
     }
 }
