@@ -54,6 +54,8 @@ namespace PelnoVik
 
         public void updateDLL() 
         {
+            // Runs in the copy loaded by runLatestUpdater, whose Config has not been read yet.
+            Config.read();
             bool useLocal = Config.get("Updater", "useInMemoryDLL", true);
 
             if (useLocal)

@@ -104,7 +104,7 @@ namespace VendorStandIn
                     return new string[0];
                 }
                 StandInClient c = client(ClientID);
-                return c == null ? new string[0] : c.purchaseOrders.Keys.ToArray();
+                return c == null ? new string[0] : c.purchaseOrders.Keys.Except(c.syncedOrders).ToArray();
             }
         }
 
@@ -120,7 +120,7 @@ namespace VendorStandIn
         }
 
         /// <summary>
-        /// Every waiting order of the quote stops waiting.
+        /// Every waiting order of the quote stops waiting; it can still be fetched by its id.
         /// </summary>
         public bool PurchaseOrderSynced(string ClientID, string QuoteNo)
         {
@@ -128,10 +128,10 @@ namespace VendorStandIn
             {
                 StandInClient c = client(ClientID);
                 if (c == null) return false;
-                foreach (string poId in c.purchaseOrders.Keys.ToList())
+                foreach (string poId in c.purchaseOrders.Keys)
                 {
                     if (c.purchaseOrders[poId].POHeaderLines_V2.Any(h => h.quoteNr == QuoteNo))
-                        c.purchaseOrders.Remove(poId);
+                        c.syncedOrders.Add(poId);
                 }
                 StandInState.received.synced.Add(QuoteNo);
                 StandInState.save();

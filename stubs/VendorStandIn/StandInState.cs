@@ -13,6 +13,7 @@ namespace VendorStandIn
         public List<string> flagged = new List<string>();
         public Dictionary<string, OrderData_V2> purchaseOrders = new Dictionary<string, OrderData_V2>();
         public List<PriceUpdate> priceUpdates = new List<PriceUpdate>();
+        public List<string> syncedOrders = new List<string>();
     }
 
     public class StandInData

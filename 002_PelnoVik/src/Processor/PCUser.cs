@@ -197,6 +197,7 @@ namespace PelnoVik.Processor
             instance.set("Config", "setting5", data.ReserveSetting5);
 
             instance.write();
+            updateServiceRunnerConfig(data);
         }
 
         /// <summary>
