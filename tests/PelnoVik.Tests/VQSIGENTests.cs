@@ -54,7 +54,7 @@ ALTER SEQUENCE GEN_QUI_ID RESTART WITH 100;
         /// <summary>
         /// Makes a quote database on the server and returns its setting, "localhost:/path".
         /// </summary>
-        static string createDatabase()
+        internal static string createDatabase()
         {
             string folder = TestFolder.create();
             Process.Start("chmod", "777 " + folder).WaitForExit();
