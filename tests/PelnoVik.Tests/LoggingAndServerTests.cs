@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using PelnoVik.Tools;
+using Xunit;
+
+namespace PelnoVik.Tests
+{
+    public class LoggingAndServerTests
+    {
+        [Fact]
+        public void NetworkServerHandsGetAndPostParametersToItsCallback()
+        {
+            int port = TestFolder.freePort();
+            Config.set("Server", "port", port);
+            NetworkServer server = new NetworkServer();
+            List<string> seen = new List<string>();
+            server.requestProcessor = delegate (string method, Uri url, Dictionary<string, string> getParams, Dictionary<string, string> postParams, ref StreamWriter response)
+            {
+                seen.Add(method + " " + url.AbsolutePath + " " + string.Join(",", getParams.Select(p => p.Key + "=" + p.Value)) + " " + string.Join(",", postParams.Select(p => p.Key + "=" + p.Value)));
+                response.Write(getParams.ContainsKey("quote") ? "reply to " + getParams["quote"] : "");
+            };
+            server.startServerThread();
+            try
+            {
+                string reply = null;
+                for (int i = 0; i < 50 && reply == null; i++)
+                {
+                    try { reply = new WebClient().UploadString("http://127.0.0.1:" + port + "/orders?quote=12", "status=sent&count=2"); }
+                    catch (WebException) { System.Threading.Thread.Sleep(100); }
+                }
+
+                Assert.Equal("reply to 12", reply);
+                Assert.Equal("POST /orders quote=12 status=sent,count=2", seen[0]);
+            }
+            finally
+            {
+                server.stopServerThread();
+            }
+        }
+
+        [Fact]
+        public void DebugWritesLevelsInTheMaskToItsStreams()
+        {
+            StandIn standIn = Vendor.get();
+            Config.set("Debug", "loggingServer", standIn.httpUrl);
+            Debug.clearMemoryLog();
+            Debug.debugStream = (int)(Debug.Stream.InMemory | Debug.Stream.LoggingServer);
+            Debug.errorLevel = (int)(ErrorLevel.Warning | ErrorLevel.Error);
+            try
+            {
+                Debug.writeLine("hidden notice", ErrorLevel.Notice, ErrorType.Network);
+                try { throw new InvalidOperationException("broken"); }
+                catch (Exception e) { Debug.writeLine("shown warning", ErrorLevel.Warning, ErrorType.Database, e); }
+                Debug.writeLine("modify query", ErrorLevel.ModifyQuery, ErrorType.Database);
+                Config.set("Debug", "alwaysLogModifyQueries", false);
+                Debug.writeLine("hidden query", ErrorLevel.ModifyQuery, ErrorType.Database);
+
+                string log = Debug.getMemoryLog();
+                Assert.DoesNotContain("hidden", log);
+                Assert.Contains("Warning : Database : shown warning", log);
+                Assert.Contains("System.InvalidOperationException: broken", log);
+                Assert.Contains("ModifyQuery : Database : modify query", log);
+                Dictionary<string, string> sent = standIn.received().logLines.Single(l => l["message"].StartsWith("shown warning"));
+                Assert.Equal(new[] { "Warning", "Database" }, new[] { sent["level"], sent["type"] });
+                Assert.Contains("broken", sent["escapedExceptionString"]);
+                Assert.Equal(2, standIn.received().logLines.Count);
+            }
+            finally
+            {
+                Config.remove("Debug", "alwaysLogModifyQueries");
+                Debug.debugStream = 0;
+                Debug.errorLevel = 14;
+            }
+        }
+    }
+}
