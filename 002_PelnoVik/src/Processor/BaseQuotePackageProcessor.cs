@@ -6,6 +6,7 @@ using PelnoVik.Soap;
 using PelnoVik.Tools;
 using PelnoVik.Tools.Annotations;
 using System.IO;
+using System.Globalization;
 using PelnoVik.Processor.Quote;
 
 
@@ -194,6 +195,17 @@ namespace PelnoVik.Processor
 		protected int countOccurences(string needle, string haystack)
 		{
 			return (haystack.Length - haystack.Replace(needle, "").Length) / needle.Length;
+		}
+
+		/// <summary>
+		/// Reparses a numeric string with the invariant culture so it reaches SQL with a dot
+		/// decimal separator and no thousands separators, e.g. "1,234.50" becomes "1234.50". A
+		/// value that does not parse throws FormatException.
+		/// </summary>
+		protected string toSqlNumber(string value)
+		{
+			return decimal.Parse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture)
+				.ToString(CultureInfo.InvariantCulture);
 		}
 
 		protected string maxLengthString(string str, int length)

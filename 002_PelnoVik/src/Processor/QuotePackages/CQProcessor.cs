@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using PelnoVik.BrilavelService;
 using PelnoVik.Database;
 using PelnoVik.Processor.Quote;
@@ -125,14 +124,14 @@ FROM [Quote Parts] WHERE QuoteNo = '{0}' ORDER BY [LineNo]";
     ListPrice = {4}, CostPrice = {5}
 WHERE QuoteNo = '{6}' AND [LineNo] = {7}";
             DB.update(database, sql,
-                number(priceUpdate.quantityRequested),
+                toSqlNumber(priceUpdate.quantityRequested),
                 priceUpdate.getPartType(),
                 maxLengthString(priceUpdate.partDescription, 50),
                 maxLengthString(priceUpdate.insurerPartNumber, 20),
-                number(priceUpdate.insurerListPrice),
-                number(priceUpdate.costPrice),
+                toSqlNumber(priceUpdate.insurerListPrice),
+                toSqlNumber(priceUpdate.costPrice),
                 priceUpdate.quoteNumber,
-                number(priceUpdate.lineNumber));
+                toSqlNumber(priceUpdate.lineNumber));
         }
 
         /// <summary>
@@ -144,22 +143,14 @@ WHERE QuoteNo = '{6}' AND [LineNo] = {7}";
 VALUES ('{0}', {1}, '{2}', '{3}', '{4}', {5}, {6})";
             int lineNumber = DB.insert(database, sql,
                 priceUpdate.quoteNumber,
-                number(priceUpdate.quantityRequested),
+                toSqlNumber(priceUpdate.quantityRequested),
                 priceUpdate.getPartType(),
                 maxLengthString(priceUpdate.partDescription, 50),
                 maxLengthString(priceUpdate.insurerPartNumber, 20),
-                number(priceUpdate.insurerListPrice),
-                number(priceUpdate.costPrice));
+                toSqlNumber(priceUpdate.insurerListPrice),
+                toSqlNumber(priceUpdate.costPrice));
 
             PCSoap.updateNewItemLineNo(hash, priceUpdate.draftItemId, lineNumber.ToString());
-        }
-
-        /// <summary>
-        /// Parses a number so only a number reaches the SQL text; a value that does not parse throws.
-        /// </summary>
-        protected string number(string value)
-        {
-            return decimal.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
         }
     }
 }

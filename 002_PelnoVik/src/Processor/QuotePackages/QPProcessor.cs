@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using PelnoVik.BrilavelService;
 using PelnoVik.Database;
@@ -136,14 +135,14 @@ FROM PART WHERE PRT_QTE_NUMBER = '{0}' ORDER BY PRT_LINE_NO";
     PRT_COST = {4}, PRT_TAX_AMT = {5}
 WHERE PRT_QTE_NUMBER = '{6}' AND PRT_LINE_NO = {7}";
             DB.update(database, sql,
-                number(priceUpdate.quantityRequested),
+                toSqlNumber(priceUpdate.quantityRequested),
                 maxLengthString(priceUpdate.partDescription, 50),
                 maxLengthString(priceUpdate.insurerPartNumber, 20),
-                number(priceUpdate.insurerListPrice),
-                number(priceUpdate.costPrice),
-                number(priceUpdate.getRateAmount()),
+                toSqlNumber(priceUpdate.insurerListPrice),
+                toSqlNumber(priceUpdate.costPrice),
+                toSqlNumber(priceUpdate.getRateAmount()),
                 priceUpdate.quoteNumber,
-                number(priceUpdate.lineNumber));
+                toSqlNumber(priceUpdate.lineNumber));
         }
 
         /// <summary>
@@ -161,23 +160,15 @@ VALUES ('{0}', {1}, {2}, '{3}', '{4}', '{5}', {6}, {7}, {8})";
             DB.insert(database, sql,
                 priceUpdate.quoteNumber,
                 lineNumber,
-                number(priceUpdate.quantityRequested),
+                toSqlNumber(priceUpdate.quantityRequested),
                 priceUpdate.itemType,
                 maxLengthString(priceUpdate.partDescription, 50),
                 maxLengthString(priceUpdate.insurerPartNumber, 20),
-                number(priceUpdate.insurerListPrice),
-                number(priceUpdate.costPrice),
-                number(priceUpdate.getRateAmount()));
+                toSqlNumber(priceUpdate.insurerListPrice),
+                toSqlNumber(priceUpdate.costPrice),
+                toSqlNumber(priceUpdate.getRateAmount()));
 
             PCSoap.updateNewItemLineNo(hash, priceUpdate.draftItemId, lineNumber.ToString());
-        }
-
-        /// <summary>
-        /// Parses a number so only a number reaches the SQL text; a value that does not parse throws.
-        /// </summary>
-        protected string number(string value)
-        {
-            return decimal.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
         }
     }
 }

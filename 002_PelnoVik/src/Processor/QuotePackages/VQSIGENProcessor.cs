@@ -46,17 +46,6 @@ namespace PelnoVik.Processor.QuotePackages
             return value.Replace("'", "''");
         }
 
-        /// <summary>
-        /// Reparses a numeric string with the invariant culture so it reaches SQL with a dot
-        /// decimal separator and no thousands separators, e.g. "1,234.50" becomes "1234.50". A
-        /// value that does not parse throws FormatException.
-        /// </summary>
-        private string toSqlNumber(string value)
-        {
-            return decimal.Parse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture)
-                .ToString(CultureInfo.InvariantCulture);
-        }
-
         override public List<BaseQuote> getQuotesToUpdate()
         {
             List<BaseQuote> quotes = new List<BaseQuote>();
