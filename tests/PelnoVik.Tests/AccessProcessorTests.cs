@@ -213,7 +213,7 @@ namespace PelnoVik.Tests
         }
 
         [Fact]
-        public void AccessCleansQuotesAndMapsColumnTypes()
+        public void AccessCleansQuotesMapsColumnTypesAndReadsConnectionSections()
         {
             AccessProbe probe = new AccessProbe();
             Assert.Equal(new object[] { "O''Neil \"\"x\"\"", 5, null }, probe.clean(new object[] { "O'Neil \"x\"", 5, null }));
@@ -221,6 +221,11 @@ namespace PelnoVik.Tests
                 DatabaseColumn.ColumnType.COLUMNTYPE_DATE, DatabaseColumn.ColumnType.COLUMNTYPE_BOOLEAN, DatabaseColumn.ColumnType.COLUMNTYPE_STRING },
                 new[] { probe.type("3"), probe.type("5"), probe.type("7"), probe.type("11"), probe.type("130") });
             Assert.Throws<System.Exception>(() => probe.type("72"));
+
+            Config.set("MSAccess", "connection4", "shopAccess");
+            Config.set("shopAccess", "database", "/shop/aq.mdb");
+            Assert.Equal("/shop/aq.mdb", new MSAccessDatabase(4).getJSONConnectionDetails()["database"]);
+            Assert.Throws<System.Exception>(() => new MSAccessDatabase(5));
         }
     }
 }

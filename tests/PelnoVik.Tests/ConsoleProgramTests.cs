@@ -74,7 +74,7 @@ namespace PelnoVik.Tests
         }
 
         [Fact]
-        public void ConfigCacheIsUsedWhileFreshElseFetchedAndBadConfigDropsTheUser()
+        public void ConfigCacheIsUsedWhileFreshElseFetchedAndWrittenOnAndBadConfigDropsTheUser()
         {
             string cached = xmlFolder("601");
             string served = xmlFolder("602");
@@ -92,6 +92,7 @@ namespace PelnoVik.Tests
                 File.WriteAllText(Path.Combine(app, "fresh.cnf"), string.Format(cache, DateTime.Now.AddMinutes(-50).ToString("dd/MM/yy HH:mm:ss")));
                 File.WriteAllText(Path.Combine(app, "stale.cnf"), string.Format(cache, DateTime.Now.AddMinutes(-70).ToString("dd/MM/yy HH:mm:ss")));
                 File.WriteAllText(Path.Combine(app, "unreadable.cnf"), string.Format(cache, "yesterday"));
+                File.WriteAllText(Path.Combine(app, "ServiceRunner.cnf"), "Application.program1=runner\nrunner.exec=BrilaVelProcessorDebug.exe\nrunner.everyNSeconds=60\n");
 
                 string log = run(app);
 
@@ -100,6 +101,7 @@ namespace PelnoVik.Tests
                 Assert.Contains("Config.ConfigPath=" + served, File.ReadAllText(Path.Combine(app, "stale.cnf")));
                 Assert.Contains("Config.ConfigPath=" + served, File.ReadAllText(Path.Combine(app, "unreadable.cnf")));
                 Assert.Equal(new[] { "601", "602" }, standIn.received().imports.Select(i => i.header.QuoteNo).OrderBy(q => q));
+                Assert.Contains("runner.everyNSeconds=2", File.ReadAllLines(Path.Combine(app, "ServiceRunner.cnf")));
             }
         }
 
