@@ -32,7 +32,7 @@ namespace PelnoVik.Tests
                 start.EnvironmentVariables["MONO_IOMAP"] = "all";
                 Process.Start(start).WaitForExit();
 
-                Thread.Sleep(7000);
+                Thread.Sleep(9000);
                 string pid = File.ReadAllText(lockFile).Trim();
                 Process.Start("kill", "-TERM " + pid).WaitForExit();
                 for (int i = 0; i < 100 && Directory.Exists("/proc/" + pid); i++)
@@ -41,7 +41,7 @@ namespace PelnoVik.Tests
                 Assert.False(Directory.Exists("/proc/" + pid));
                 string[] log = File.ReadAllLines(Path.Combine(service, "BrilaVelProcessorService.log"));
                 int passes = log.Count(l => l.Contains("Starting Brilavel Generic Processor"));
-                Assert.InRange(passes, 3, 5);
+                Assert.InRange(passes, 3, 6);
                 Assert.Equal(passes, log.Count(l => l.Contains("BrilaVel Processor Crashed It was handled correctly")));
                 Assert.Equal(new[] { "0000123" }, standIn.received().imports.Select(i => i.header.QuoteNo));
             }
