@@ -48,11 +48,7 @@ namespace VendorStandIn
                 StandInClient c = client(ClientID);
                 if (c == null || QuoteNoList == null) return false;
                 foreach (string quote in QuoteNoList)
-                {
                     c.flagged.Remove(quote);
-                    StandInState.received.cleared.Add(quote);
-                }
-                StandInState.save();
                 return true;
             }
         }
@@ -82,7 +78,6 @@ namespace VendorStandIn
                 if (import == null) return false;
                 byte[] image = Convert.FromBase64String(ImageContent);
                 import.imageCount++;
-                import.imageSizes.Add(image.Length);
                 StandInState.save();
                 log("UploadImage import " + ImportID + " bytes " + image.Length);
                 return true;

@@ -28,14 +28,12 @@ namespace VendorStandIn
         public HeaderLines header;
         public DataLines[] lines;
         public int imageCount;
-        public List<int> imageSizes = new List<int>();
     }
 
     public class StandInReceived
     {
         public List<StandInImport> imports = new List<StandInImport>();
         public List<string> messages = new List<string>();
-        public List<string> cleared = new List<string>();
         public List<string> synced = new List<string>();
         public List<Dictionary<string, string>> newLineNumbers = new List<Dictionary<string, string>>();
         public List<Dictionary<string, string>> logLines = new List<Dictionary<string, string>>();
