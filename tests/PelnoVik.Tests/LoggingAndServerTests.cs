@@ -25,20 +25,36 @@ namespace PelnoVik.Tests
             server.startServerThread();
             try
             {
-                string reply = null;
-                for (int i = 0; i < 50 && reply == null; i++)
-                {
-                    try { reply = new WebClient().UploadString("http://127.0.0.1:" + port + "/orders?quote=12", "status=sent&count=2"); }
-                    catch (WebException) { System.Threading.Thread.Sleep(100); }
-                }
-
-                Assert.Equal("reply to 12", reply);
+                Assert.Equal("reply to 12", post(port, "/orders?quote=12"));
                 Assert.Equal("POST /orders quote=12 status=sent,count=2", seen[0]);
             }
             finally
             {
                 server.stopServerThread();
             }
+
+            // Stopping releases the port, so a new server on it serves the next request.
+            NetworkServer restarted = new NetworkServer();
+            restarted.requestProcessor = server.requestProcessor;
+            restarted.startServerThread();
+            try
+            {
+                Assert.Equal("reply to 13", post(port, "/orders?quote=13"));
+            }
+            finally
+            {
+                restarted.stopServerThread();
+            }
+        }
+
+        static string post(int port, string path)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                try { return new WebClient().UploadString("http://127.0.0.1:" + port + path, "status=sent&count=2"); }
+                catch (WebException) { System.Threading.Thread.Sleep(100); }
+            }
+            return null;
         }
 
         [Fact]

@@ -86,8 +86,8 @@ ALTER SEQUENCE GEN_QUI_ID RESTART WITH 100;
             StandInData vendor = new StandInData();
             StandInClient client = StandIn.client("8", database, "", images, "*.jpg", "2");
             client.flagged.Add("123");
-            client.priceUpdates.Add(Vendor.priceUpdate("123", "2", "d2", "2", "160", "0", "G2", "{\"costPrice\":\"100\",\"partDescn\":\"R/H Guard Panel\",\"itemType\":\"OEM\"}"));
-            client.priceUpdates.Add(Vendor.priceUpdate("123", "-1", "dnew", "1", "90", "0", "M7", "{\"costPrice\":\"50\",\"partDescn\":\"L/H Mirror\",\"itemType\":\"AftM\"}"));
+            client.priceUpdates.Add(Vendor.priceUpdate("123", "2", "d2", "2", "160", "0", "G2", "{\"costPrice\":\"100\",\"partDescn\":\"R/H Guard Panel 16\\\"\",\"itemType\":\"OEM\"}"));
+            client.priceUpdates.Add(Vendor.priceUpdate("123", "-1", "dnew", "1", "90", "0", "M7", "{\"costPrice\":\"50\",\"partDescn\":\"L/H Driver's Fog Lamp\",\"itemType\":\"AftM\"}"));
             vendor.clients["vqsigen"] = client;
             using (StandIn standIn = new StandIn(vendor))
             {
@@ -111,10 +111,12 @@ ALTER SEQUENCE GEN_QUI_ID RESTART WITH 100;
 
                 FireBirdDatabase check = new FireBirdDatabase(database, "SYSDBA", "masterkey");
                 Dictionary<string, string> updated = check.select("SELECT QUI_DESCRIPTION, QUI_SIDE, QUI_NUM_UNIT, QUI_UNIT_LIST, QUI_NETT_AMOUNT, QUI_PART_NUMBER FROM QUOTE_ITEM WHERE QUI_ID = 2")[0];
-                Assert.Equal(new[] { "Guard Panel", "R", "2", "160", "320", "G2" }, updated.Values);
+                Assert.Equal(new[] { "Guard Panel 16\"", "R", "2", "160", "320", "G2" }, updated.Values);
                 Dictionary<string, string> added = check.select("SELECT QUI_ID, QUI_NUMBER, QUI_DESCRIPTION, QUI_SIDE, QUI_PTT_ID, QUI_ORS_ID, QUI_CREATED_BY FROM QUOTE_ITEM WHERE QUI_PART_NUMBER = 'M7'")[0];
-                Assert.Equal(new[] { "4", "Mirror", "L/H", "2", "5", "7" }, added.Values.Skip(1));
+                Assert.Equal(new[] { "4", "Driver's Fog Lamp", "L", "2", "5", "7" }, added.Values.Skip(1));
                 Assert.Contains(received.newLineNumbers, n => n["draftItemID"] == "dnew" && n["newLineNo"] == added["QUI_ID"]);
+                Assert.Equal(new[] { "L/H Bumper", "R/H Guard Panel 16\"", "L/H Driver's Fog Lamp" },
+                    new VQSIGENProcessor("vqsigen-next", database, "", 2).getDataLines(new BaseQuote("123"), "").OrderBy(l => int.Parse(l.LineNo)).Select(l => l.Description));
             }
         }
 
@@ -139,7 +141,7 @@ ALTER SEQUENCE GEN_QUI_ID RESTART WITH 100;
 
             Assert.Equal("Subaru", new FireBirdDatabase(3).select("SELECT VEH_NAME FROM VEHICLE_MAKE")[0]["VEH_NAME"]);
             Assert.Throws<Exception>(() => new FireBirdDatabase(4));
-            Assert.Equal(new object[] { "O''Neil \\\"x\\\"", 2 }, new FireBirdDatabase(database).clean(new object[] { "O'Neil \"x\"", 2 }));
+            Assert.Equal(new object[] { "O''Neil \"x\"", 2 }, new FireBirdDatabase(database).clean(new object[] { "O'Neil \"x\"", 2 }));
         }
     }
 }

@@ -93,7 +93,6 @@ namespace PelnoVik.Database{
 					// Doubling single quotes keeps a string literal closed only where the caller
 					// wraps values in single quotes.
 					cleanArgument=cleanArgument.Replace("'","''");
-					cleanArgument=cleanArgument.Replace("\"","\\\"");
 					cleanArguments.Add(cleanArgument);
 				}else{
 					cleanArguments.Add(argument);

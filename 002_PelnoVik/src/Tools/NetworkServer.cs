@@ -21,6 +21,7 @@ namespace PelnoVik.Tools
         protected bool active = true;
         protected int port = 2055;
         protected Thread thread = null;
+        protected HttpListener listener = null;
 
         public RequestProcessor requestProcessor = null;
 
@@ -86,7 +87,7 @@ namespace PelnoVik.Tools
         {
             string serveraddress = "http://*:" + this.port.ToString() + "/";
 
-            HttpListener listener = new HttpListener();
+            listener = new HttpListener();
             listener.Prefixes.Add(serveraddress);
             listener.Start();
             Debug.writeLine("Listening on: " + serveraddress, ErrorLevel.Notice, ErrorType.Network);
@@ -130,10 +131,11 @@ namespace PelnoVik.Tools
                 {
                     this.active = false;
                     // Sends a dummy request to wake the blocked GetContext so the loop can see
-                    // active is false. Join then waits up to one second before the thread is
-                    // aborted.
+                    // active is false. Join then waits up to one second; the listener is closed,
+                    // releasing the port, before the thread is aborted.
                     Network.post(("http://127.0.0.1:" + this.port + "/"), new Dictionary<string, string>());
                     this.thread.Join(1000);
+                    this.listener.Close();
                     this.thread.Abort();
                 }
             }

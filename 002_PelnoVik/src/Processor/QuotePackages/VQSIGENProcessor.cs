@@ -37,13 +37,12 @@ namespace PelnoVik.Processor.QuotePackages
         }
 
         /// <summary>
-        /// Doubles single quotes so a value can sit inside a '{n}' SQL literal; null is returned
-        /// unchanged.
+        /// Returns the value unchanged: DB doubles single quotes through FireBirdDatabase.clean, so
+        /// a value escaped here too would be stored with its quotes doubled.
         /// </summary>
         protected string escapeSql(string value)
         {
-            if (value == null) return value;
-            return value.Replace("'", "''");
+            return value;
         }
 
         override public List<BaseQuote> getQuotesToUpdate()
@@ -409,12 +408,10 @@ first 1
     0, -- QUI_PREVIOUS_NETT_AMOUNT
     0 -- QUI_PREVIOUS_NUM_UNIT
 FROM QUOTE_BODY";
-            // Here the side is stored with its full marker, e.g. "L/H", not the single letter
-            // written by writeRemotePriceUpdates.
             string fullDescription = priceUpdate.partDescription;
             string sideString = this.findSideString(fullDescription);
             fullDescription = this.getCleanDescription(fullDescription, sideString);
-            if (sideString == null) sideString = "";
+            sideString = this.findSideLetter(sideString);
             
             // These parse with the current culture, unlike toSqlNumber, so a comma-decimal culture
             // would change how ListPrice is written into the SQL.
