@@ -36,15 +36,6 @@ namespace PelnoVik.Processor.QuotePackages
             DB.add(this.database, new FireBirdDatabase(databasePath, "SYSDBA", "masterkey"));
         }
 
-        /// <summary>
-        /// Returns the value unchanged: DB doubles single quotes through FireBirdDatabase.clean, so
-        /// a value escaped here too would be stored with its quotes doubled.
-        /// </summary>
-        protected string escapeSql(string value)
-        {
-            return value;
-        }
-
         override public List<BaseQuote> getQuotesToUpdate()
         {
             List<BaseQuote> quotes = new List<BaseQuote>();
@@ -100,7 +91,7 @@ namespace PelnoVik.Processor.QuotePackages
                             where qh.QUH_ACTIVE = 1 and qh.QUH_ARCHIVED = 0 and qh.QUH_NUMBER = '{0}'";
             // Quote numbers are stored zero-padded to seven characters, e.g. "1234" is looked up
             // as "0001234". Every lookup by quote number in this class pads the same way.
-            List<Dictionary<string, string>> res = DB.select(this.database, sql, this.escapeSql(quote.getQuoteNumber().PadLeft(7, '0')));
+            List<Dictionary<string, string>> res = DB.select(this.database, sql, quote.getQuoteNumber().PadLeft(7, '0'));
 
             return !(res.Count == 0);
         }
@@ -135,7 +126,7 @@ inner join CUSTOMER c on c.CUS_ID = qh.QUH_CUS_ID
 inner join ASSESSOR a on a.ASS_ID = qb.QUB_ASS_ID
 where qh.QUH_ACTIVE = 1 and qh.QUH_ARCHIVED = 0 and qh.QUH_NUMBER = '{0}'";
 
-            List<Dictionary<string, string>> Lines = DB.select(this.database, sql, this.escapeSql(quote.getQuoteNumber().PadLeft(7, '0')));
+            List<Dictionary<string, string>> Lines = DB.select(this.database, sql, quote.getQuoteNumber().PadLeft(7, '0'));
             // Assumes the query returned at least one row; a quote with no matching header row, or
             // one missing any inner-joined vehicle, customer or assessor row, throws here.
             Dictionary<string, string> line = Lines[0];
@@ -187,7 +178,7 @@ inner join QUOTE_ITEM_CATEGORY qic on qic.QIC_ID = qi.QUI_QIC_ID
 inner join QUOTE_BODY qb on qi.QUI_QUB_ID = qb.QUB_ID
 inner join QUOTE_HEADER qh on qh.QUH_ID = qb.QUB_QUH_ID
 where qh.QUH_ACTIVE = 1 and qh.QUH_ARCHIVED = 0 and qh.QUH_NUMBER = '{0}' and qic.QIC_NAME = 'Parts';";
-            List<Dictionary<string, string>> Lines = DB.select(this.database, sql, this.escapeSql(quote.getQuoteNumber().PadLeft(7, '0')));
+            List<Dictionary<string, string>> Lines = DB.select(this.database, sql, quote.getQuoteNumber().PadLeft(7, '0'));
 
             foreach (Dictionary<string, string> line in Lines)
             {
@@ -294,11 +285,11 @@ where QUI_ID = {0};";
 
             DB.update(this.database, sql,
                 this.toSqlNumber(priceUpdate.lineNumber),
-                this.escapeSql(fullDescription),
-                this.escapeSql(priceString),
+                fullDescription,
+                priceString,
                 this.toSqlNumber(priceUpdate.quantityRequested),
                 this.toSqlNumber(priceUpdate.insurerListPrice),
-                this.escapeSql(priceUpdate.insurerPartNumber),
+                priceUpdate.insurerPartNumber,
                 this.toSqlNumber(priceUpdate.costPrice)
                 );
         }
@@ -420,14 +411,14 @@ FROM QUOTE_BODY";
             string OrderStatus = "Not Ordered";
             
             DB.insert(this.database, sql,
-                this.escapeSql(priceUpdate.quoteNumber.PadLeft(7, '0')),
+                priceUpdate.quoteNumber.PadLeft(7, '0'),
                 LineQty,
                 ListPrice,
                 convertItemType(priceUpdate.itemType),
                 OrderStatus,
-                this.escapeSql(fullDescription),
-                this.escapeSql(priceUpdate.insurerPartNumber),
-                this.escapeSql(sideString),
+                fullDescription,
+                priceUpdate.insurerPartNumber,
+                sideString,
                 this.toSqlNumber(priceUpdate.costPrice)
                 );
 
@@ -444,7 +435,7 @@ where qh.QUH_NUMBER = '{0}'
         inner join QUOTE_BODY qb on qb.QUB_ID = qi.QUI_QUB_ID
         inner join QUOTE_HEADER qh on qh.QUH_ID = qb.QUB_QUH_ID
         where qh.QUH_NUMBER = '{0}')";
-            List<Dictionary<string, string>> result = DB.select(this.database, sql, this.escapeSql(priceUpdate.quoteNumber.PadLeft(7, '0')));
+            List<Dictionary<string, string>> result = DB.select(this.database, sql, priceUpdate.quoteNumber.PadLeft(7, '0'));
             // Zero or several matches are only logged; the service is then not told the new line
             // id.
             if (result.Count != 1)
