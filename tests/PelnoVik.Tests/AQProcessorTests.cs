@@ -16,7 +16,7 @@ namespace PelnoVik.Tests
     public class AQProcessorTests
     {
         const string partJson = "{\"costPrice\":\"60\",\"accountCode\":\"ACC\",\"supplierQuoteNr\":\"SQ1\",\"itemType\":\"OEM\",\"partDescn\":\"Bumper\",\"lastQuotePackageStatusFlag\":null}";
-        const string lineJson = "{\"accountCode\":\"ACC\",\"supplierName\":\"Parts Co\",\"draftItemID\":\"d{0}\",\"lastQuotePackageStatusFlag\":null}";
+        const string lineJson = "{\"accountCode\":\"ACC\",\"supplierName\":\"O'Brien Parts\",\"draftItemID\":\"d{0}\",\"lastQuotePackageStatusFlag\":null}";
 
         public static Dictionary<string, StandInClient> vendorClients()
         {
@@ -168,8 +168,8 @@ namespace PelnoVik.Tests
                 statusOfLine[line] = update.Substring(update.IndexOf("Part_ord_status,'") + 17, 1);
             }
             Assert.Equal(new[] { "R", "P", "O", "C" }, statusOfLine.Values);
-            Assert.Contains(fakes["partLog"].queries, q => q.StartsWith("INSERT INTO PartLog") && q.Contains("(1001,2,'ACC','Parts Co'") && q.Contains("'ORD'"));
-            Assert.Contains(fakes["partLog"].queries, q => q.StartsWith("INSERT INTO PartLog") && q.Contains("(1001,3,'ACC','Parts Co'") && q.Contains("'RTN'"));
+            Assert.Contains(fakes["partLog"].queries, q => q.StartsWith("INSERT INTO PartLog") && q.Contains("(1001,2,'ACC','O''Brien Parts'") && q.Contains("'ORD'"));
+            Assert.Contains(fakes["partLog"].queries, q => q.StartsWith("INSERT INTO PartLog") && q.Contains("(1001,3,'ACC','O''Brien Parts'") && q.Contains("'RTN'"));
             Assert.Equal(2, Vendor.get().received().synced.Count(q => q == "1001"));
             Assert.Contains(Vendor.get().messages("setQuotePackageStatusFlag"), m => m.Contains("\"poID\":\"po-1\"") && m.Contains("\"newStatusFlag\":\"X\""));
         }

@@ -1084,7 +1084,7 @@ VALUES
 
         private String sqlText(String value)
         {
-            return value == null ? null : value.Replace("'", "''");
+            return value;
         }
 
         private String sqlNumber(String value)
