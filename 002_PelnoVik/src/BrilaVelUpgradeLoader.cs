@@ -4,6 +4,7 @@ using System.Net;
 using PelnoVik.Tools;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 
 namespace PelnoVik
 {
@@ -20,22 +21,21 @@ namespace PelnoVik
             Debug.writeLine("Found " + dlls.Count() + " Dlls", ErrorLevel.Information, ErrorType.Debugging);
 
             float maxVersion = 0;
-            string maxDll = "";
+            string pathToMaxDll = path + "\\PelnoVik.dll";
 
             foreach (string dll in dlls)
             {
                 String name = (new FileInfo(dll)).Name;
                 String version = name.Replace("PelnoVik","").Replace(".dll","");
-                if (version == "") continue;
-                float floatVersion = float.Parse(version);
+                float floatVersion;
+                if (!float.TryParse(version, NumberStyles.Float, CultureInfo.InvariantCulture, out floatVersion)) continue;
                 if (floatVersion > maxVersion)
                 {
                     maxVersion = floatVersion;
-                    maxDll = version;
+                    pathToMaxDll = dll;
                 }
             }
 
-            string pathToMaxDll = path + "\\PelnoVik" + maxDll + ".dll";
             Debug.writeLine("Found max DLL" + pathToMaxDll, ErrorLevel.Information, ErrorType.Debugging);
             return pathToMaxDll;
             
@@ -66,12 +66,13 @@ namespace PelnoVik
             {
 
                 Debug.writeLine("Updating URL, Writing to harddrive and using memory", ErrorLevel.Information, ErrorType.Debugging);
-                byte[] dllBytes = getlatestOnlineDLL();
-
-                if (dllBytes.Count() == 0) return;
 
                 try
                 {
+                    byte[] dllBytes = getlatestOnlineDLL();
+
+                    if (dllBytes.Count() == 0) return;
+
                     Debug.writeLine("Writing to harddrive and using memory", ErrorLevel.Information, ErrorType.Network);
                     Assembly dll = Assembly.Load(dllBytes);
 
@@ -80,7 +81,7 @@ namespace PelnoVik
 
                     String version = (String)SomeTypeObjectType.InvokeMember("getVersion", BindingFlags.InvokeMethod, null, obj, null);
 
-                    String path = "PelnoVik" + version + ".dll";
+                    String path = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "PelnoVik" + version + ".dll");
                     if (!System.IO.File.Exists(path))
                     {
                         Debug.writeLine("New dll being written to hard drive", ErrorLevel.Information, ErrorType.Unknown);
@@ -104,11 +105,12 @@ namespace PelnoVik
             string url = Config.get("Updater", "url", "http://soap1.example/app/installer/getDLL.php");
             string fullURL = url + "?version=" + BrilaVelProcessorMain.getVersion();
             Debug.writeLine("Reading DLL url " + fullURL, ErrorLevel.Information, ErrorType.Network);
-            WebClient webClient = new WebClient();
-
-            byte[] response = webClient.DownloadData(fullURL);
-            Debug.writeLine("DLL Url response data size: "+ (response.Count()/1024), ErrorLevel.Information, ErrorType.Network);
-            return response;
+            using (WebClient webClient = new WebClient())
+            {
+                byte[] response = webClient.DownloadData(fullURL);
+                Debug.writeLine("DLL Url response data size: "+ (response.Count()/1024), ErrorLevel.Information, ErrorType.Network);
+                return response;
+            }
         }
 
         public Assembly getLatestProcessor()

@@ -27,7 +27,7 @@ namespace PelnoVik.Tests
 
             StandInClient orders = new StandInClient();
             orders.purchaseOrders["po-1"] = order("po-1", "PO100-2", "0",
-                line("po-1", "1", "2", "2", "2024-01-20"), line("po-1", "2", "2", "-1", ""), line("po-1", "3", "2", "0", ""));
+                line("po-1", "3", "2", "0", ""), line("po-1", "2", "2", "-1", ""), line("po-1", "1", "2", "2", "2024-01-20"));
             orders.purchaseOrders["po-2"] = order("po-2", "PO100(CR3)", "1", line("po-2", "4", "1", "0", ""));
 
             return new Dictionary<string, StandInClient> {
@@ -170,8 +170,13 @@ namespace PelnoVik.Tests
             Assert.Equal(new[] { "R", "P", "O", "C" }, statusOfLine.Values);
             Assert.Contains(fakes["partLog"].queries, q => q.StartsWith("INSERT INTO PartLog") && q.Contains("(1001,2,'ACC','O''Brien Parts'") && q.Contains("'ORD'"));
             Assert.Contains(fakes["partLog"].queries, q => q.StartsWith("INSERT INTO PartLog") && q.Contains("(1001,3,'ACC','O''Brien Parts'") && q.Contains("'RTN'"));
+            // Two lines of 2 at 50 still on order, one line of 2 received.
+            string partLog = string.Join("\n", fakes["partLog"].queries.Where(q => q.StartsWith("INSERT INTO PartLog")));
+            Assert.Matches(@"'ORD',2,\s*200,", partLog);
+            Assert.Matches(@"'REC',1,\s*100,", partLog);
             Assert.Equal(2, Vendor.get().received().synced.Count(q => q == "1001"));
             Assert.Contains(Vendor.get().messages("setQuotePackageStatusFlag"), m => m.Contains("\"poID\":\"po-1\"") && m.Contains("\"newStatusFlag\":\"X\""));
+            Assert.Contains(Vendor.get().messages("setQuotePackageStatusFlag"), m => m.Contains("\"poID\":\"po-2\"") && !m.Contains("\"draftItemId\":\"d1\""));
         }
 
         [Fact]

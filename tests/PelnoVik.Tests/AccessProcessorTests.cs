@@ -113,12 +113,15 @@ namespace PelnoVik.Tests
             line.LineNo = "8";
             line.partDescn = "{\"listPriceExtendedByQty\":\"150\",\"costPriceExtendedByQty\":\"100\"}";
             Assert.Equal("4", probe.calculateMarkUpToggle("J1", null, line, null));
+            Assert.Equal("0", probe.calculateMarkUpRate("J1", null, line, null));
             fake.answer("from [Quotation Parts]", row("PTypeOfMarkup", "ListEqualsCostPlusPercentage", "PDoesListPriceIncludeMarkup", "1", "PMarkupPercentage", "20.0"));
             Assert.Equal("3", probe.calculateMarkUpToggle("J1", null, line, null));
             fake.answers.Clear();
             fake.answer("from [Quotation Parts]", row("PTypeOfMarkup", "ListEqualsDealerList", "PDoesListPriceIncludeMarkup", "1", "PMarkupPercentage", "0"));
             Assert.Equal("1", probe.calculateMarkUpToggle("J1", null, line, null));
             Assert.Equal("0.5", probe.calculateMarkUpRate("J1", null, line, null));
+            line.partDescn = "{\"listPriceExtendedByQty\":\"150\",\"costPriceExtendedByQty\":\"0\"}";
+            Assert.Equal("0", probe.calculateMarkUpRate("J1", null, line, null));
         }
 
         [Fact]

@@ -27,9 +27,10 @@ namespace PelnoVik.Tests
             config.set("C", "added", 5);
             config.remove("A", "flag");
             Assert.False(config.has("A", "flag"));
-            config.write(file);
+            Assert.True(config.write(file));
+            Assert.False(config.write(Path.Combine(folder, "missing", "app.cnf")));
 
-            Assert.Equal(new[] { "# comment", "A.text=changed", "bad line", "A.number=42", "A.flag=TRUE",
+            Assert.Equal(new[] { "# comment", "A.text=changed", "bad line", "A.number=42",
                 "B.clientHash1=x", "B.clientHash2=y", "B.oldclientHash=z", "C.added=5" }, File.ReadAllLines(file));
         }
     }

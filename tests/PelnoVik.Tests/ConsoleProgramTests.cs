@@ -36,14 +36,19 @@ namespace PelnoVik.Tests
             return TestFolder.mono(app, Path.Combine(app, "BrilaVelProcessorDebug.exe"), "");
         }
 
+        /// <summary>
+        /// A data folder as a fresh install has it: the archive folder, and with one quote the
+        /// autosave folder, are not there yet.
+        /// </summary>
         static string xmlFolder(params string[] quotes)
         {
             string folder = TestFolder.create();
-            Directory.CreateDirectory(Path.Combine(folder, "autosave"));
-            Directory.CreateDirectory(Path.Combine(folder, "archive"));
             File.WriteAllText(Path.Combine(folder, "a.xml"), string.Format(assessment, quotes[0]));
             if (quotes.Length > 1)
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "autosave"));
                 File.WriteAllText(Path.Combine(folder, "autosave", "b.xml"), string.Format(assessment, quotes[1]));
+            }
             return folder;
         }
 
@@ -101,7 +106,8 @@ namespace PelnoVik.Tests
                 Assert.Contains("Config.ConfigPath=" + served, File.ReadAllText(Path.Combine(app, "stale.cnf")));
                 Assert.Contains("Config.ConfigPath=" + served, File.ReadAllText(Path.Combine(app, "unreadable.cnf")));
                 Assert.Equal(new[] { "601", "602" }, standIn.received().imports.Select(i => i.header.QuoteNo).OrderBy(q => q));
-                Assert.Contains("runner.everyNSeconds=2", File.ReadAllLines(Path.Combine(app, "ServiceRunner.cnf")));
+                bool peak = DateTime.Now.TimeOfDay > TimeSpan.FromHours(8) && DateTime.Now.TimeOfDay < TimeSpan.FromHours(17);
+                Assert.Contains("runner.everyNSeconds=" + (peak ? "10" : "60"), File.ReadAllLines(Path.Combine(app, "ServiceRunner.cnf")));
             }
         }
 
@@ -124,6 +130,7 @@ namespace PelnoVik.Tests
             {
                 compileLaterVersion(Path.Combine(standIn.dllFolder, "PelnoVik7.09.dll"));
                 string app = install(TestFolder.create(), standIn, "Updater.useInMemoryDLL=false\n");
+                File.Copy(Path.Combine(app, "PelnoVik.dll"), Path.Combine(app, "PelnoVik-old.dll"));
 
                 string log = run(app);
 
@@ -138,6 +145,13 @@ namespace PelnoVik.Tests
 
                 Assert.True(File.Exists(Path.Combine(app, "ran-7.09")), log);
                 Assert.False(File.Exists(Path.Combine(app, "PelnoVik7.09.dll")), log);
+
+                // With the update server down, the newest local library still runs.
+                File.WriteAllText(Path.Combine(app, "BrilaVelProcessorDebug.cnf"), File.ReadAllText(Path.Combine(app, "BrilaVelProcessorDebug.cnf"))
+                    .Replace("useInMemoryDLL=true", "useInMemoryDLL=false").Replace(standIn.httpUrl, "http://127.0.0.1:" + TestFolder.freePort() + "/"));
+                log = run(app);
+
+                Assert.Contains("Starting Brilavel Generic Processor", log);
             }
         }
     }

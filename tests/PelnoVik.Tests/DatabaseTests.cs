@@ -34,6 +34,10 @@ namespace PelnoVik.Tests
             Assert.Equal("310.00", DB.select("mysql", "SELECT price FROM parts WHERE name = '{0}'", "Bonnet")[0]["price"]);
             Assert.Equal(0, DB.delete("mysql", "DELETE FROM parts WHERE id = {0}", 2));
             Assert.Single(DB.select("mysql", "SELECT id FROM parts"));
+            // A failing insert gives its connection back, so the one pooled connection serves on.
+            for (int i = 0; i < 3; i++)
+                Assert.Throws<Exception>(() => DB.insert("mysql", "INSERT INTO parts (id) VALUES ({0})", 1));
+            Assert.Equal("1", DB.select("mysql", "SELECT COUNT(*) AS n FROM information_schema.PROCESSLIST WHERE DB = DATABASE()")[0]["n"]);
             Assert.Empty(DB.select("no such database", "SELECT 1"));
             Assert.Equal(0, DB.insert("no such database", "SELECT 1"));
         }

@@ -19,6 +19,7 @@ namespace PelnoVik.Tests
             List<string> seen = new List<string>();
             server.requestProcessor = delegate (string method, Uri url, Dictionary<string, string> getParams, Dictionary<string, string> postParams, ref StreamWriter response)
             {
+                if (getParams.ContainsKey("fail")) throw new InvalidOperationException("callback failed");
                 seen.Add(method + " " + url.AbsolutePath + " " + string.Join(",", getParams.Select(p => p.Key + "=" + p.Value)) + " " + string.Join(",", postParams.Select(p => p.Key + "=" + p.Value)));
                 response.Write(getParams.ContainsKey("quote") ? "reply to " + getParams["quote"] : "");
             };
@@ -27,6 +28,11 @@ namespace PelnoVik.Tests
             {
                 Assert.Equal("reply to 12", post(port, "/orders?quote=12"));
                 Assert.Equal("POST /orders quote=12 status=sent,count=2", seen[0]);
+                // A repeated field keeps its last value, and a failing callback leaves the server serving.
+                Assert.Equal("reply to 14", post(port, "/orders?quote=14", "status=sent&status=paid", 1));
+                Assert.Equal("POST /orders quote=14 status=paid", seen[1]);
+                post(port, "/orders?fail=1", "", 1);
+                Assert.Equal("reply to 15", post(port, "/orders?quote=15", tries: 1));
             }
             finally
             {
@@ -47,11 +53,11 @@ namespace PelnoVik.Tests
             }
         }
 
-        static string post(int port, string path)
+        static string post(int port, string path, string body = "status=sent&count=2", int tries = 50)
         {
-            for (int i = 0; i < 50; i++)
+            for (int i = 0; i < tries; i++)
             {
-                try { return new WebClient().UploadString("http://127.0.0.1:" + port + path, "status=sent&count=2"); }
+                try { return new WebClient().UploadString("http://127.0.0.1:" + port + path, body); }
                 catch (WebException) { System.Threading.Thread.Sleep(100); }
             }
             return null;

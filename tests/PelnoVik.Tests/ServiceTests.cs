@@ -19,7 +19,13 @@ namespace PelnoVik.Tests
             StandInClient quotes = StandIn.client("8", VQSIGENTests.createDatabase());
             quotes.flagged.Add("123");
             vendor.clients["svc-quotes"] = quotes;
-            vendor.clients["svc-broken"] = StandIn.client("9", TestFolder.create());
+            // Its quote has a Model with no type, so every pass fails on it; the archive already
+            // holds a file of that name, so the quote stays in place.
+            string broken = TestFolder.create();
+            Directory.CreateDirectory(Path.Combine(broken, "archive"));
+            foreach (string folder in new[] { broken, Path.Combine(broken, "archive") })
+                File.WriteAllText(Path.Combine(folder, "bad.xml"), "<Assessment><AssessmentNumber>9</AssessmentNumber><Model/></Assessment>");
+            vendor.clients["svc-broken"] = StandIn.client("9", broken);
             using (StandIn standIn = new StandIn(vendor))
             {
                 string service = TestFolder.create();

@@ -85,12 +85,15 @@ namespace PelnoVik.Database
                     rows.Add(row);
                 }
                 reader.Close();
-                dbcon.Close();
             }
             catch (Exception e)
             {
                 Debug.writeLine("Database failed executing query '" + query, ErrorLevel.FatalError, ErrorType.Database, e);
                 throw new Exception("Failed Executing query: " + e);
+            }
+            finally
+            {
+                dbcon.Close();
             }
             return rows;
         }
@@ -117,18 +120,21 @@ namespace PelnoVik.Database
 
                 }
                 reader.Close();
-                dbcon.Close();
             }
             catch (Exception e)
             {
                 Debug.writeLine("Database failed executing query '" + query, ErrorLevel.FatalError, ErrorType.Database, e);
                 throw new Exception("Failed Executing query: " + e);
+            }
+            finally
+            {
+                dbcon.Close();
             }            
         }
 
         public void selectIncremental(string query, int batchSize, SelectIncrementalBatchCallBack callback, Object arguments)
         {
-            Debug.writeLine(query, ErrorLevel.ModifyQuery, ErrorType.Database);
+            Debug.writeLine(query, ErrorLevel.SelectQuery, ErrorType.Database);
             List<Dictionary<String, String>> rows = new List<Dictionary<String, String>>();
             IDbConnection dbcon = this.getConnection();
             try
@@ -161,12 +167,15 @@ namespace PelnoVik.Database
                 }
 
                 reader.Close();
-                dbcon.Close();
             }
             catch (Exception e)
             {
                 Debug.writeLine("Database failed executing query '" + query, ErrorLevel.FatalError, ErrorType.Database, e);
                 throw new Exception("Failed Executing query: " + e);
+            }
+            finally
+            {
+                dbcon.Close();
             } 
         }
 
@@ -180,13 +189,16 @@ namespace PelnoVik.Database
                 IDbCommand dbcmd = dbcon.CreateCommand();
                 dbcmd.CommandText = query;
                 lastInsertId = dbcmd.ExecuteNonQuery();
-                dbcon.Close();
             }
             catch (Exception e)
             {
                 Debug.writeLine("Database failed executing query '" + query, ErrorLevel.FatalError, ErrorType.Database, e);
                 throw new Exception("Failed Executing query: " + e);
-            } 
+            }
+            finally
+            {
+                dbcon.Close();
+            }
             return lastInsertId;
         }
 

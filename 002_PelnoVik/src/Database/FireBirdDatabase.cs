@@ -76,6 +76,7 @@ namespace PelnoVik.Database{
 				// is logged before being rethrown.
 				connection.Open();
 			}catch(Exception exception){
+				if(connection!=null) connection.Dispose();
 				Debug.writeLine("Failed opening Mysql connection ("+username+" "+database+") ",Tools.ErrorLevel.FatalError,Tools.ErrorType.Database,exception);
 				// The thrown message embeds the full inner exception text, including its stack
 				// trace.

@@ -110,6 +110,7 @@ namespace PelnoVik.Database
             }
             catch (Exception e)
             {
+                if (myConnection != null) myConnection.Dispose();
                 Debug.writeLine("Failed opening MSAccess connection (" + this.database + ") ", 
                     ErrorLevel.FatalError, ErrorType.Database, e); 
                 throw new Exception("Failed opening Mysql Database: " + e.ToString());
@@ -186,6 +187,7 @@ namespace PelnoVik.Database
             //Good primer on this: http://www.codeproject.com/Articles/11203/Get-Data-Types-from-an-MS-Access-Database
             OleDbConnection conn = (OleDbConnection)getConnection();
             DataTable sc=conn.GetSchema("Columns");
+            conn.Close();
             // Column positions in the schema table are looked up by name rather than assumed, and
             // the scan stops once all four are found. If one is missing its index stays -1 and row
             // indexing below throws.
@@ -299,16 +301,16 @@ namespace PelnoVik.Database
                     // or DBNull; the catch below then rethrows it as a generic exception.
                     rowId = (int)myCommand.ExecuteScalar();
                 }
-
-
-                // The connection is closed only on success; on an exception it is left open.
-                conn.Close();
             }
             catch (Exception e)
             {
                 Debug.writeLine("Database failed executing query '" + query,
                             ErrorLevel.FatalError, ErrorType.Database, e);
                 throw new Exception("Failed Executing query: " + e.ToString());
+            }
+            finally
+            {
+                conn.Close();
             }
             return rowId;
         }

@@ -135,6 +135,7 @@ namespace PelnoVik.Database
             }
             catch (Exception ex)
             {
+                if (c != null) c.Dispose();
                 string errorString = "Failed opening Mysql connection (" +
                     server + ":" + port.ToString() + " " +
                     username + " " +
@@ -195,17 +196,17 @@ namespace PelnoVik.Database
 
                 insertionId  = cmd.ExecuteNonQuery();
                 insertionId = (int)mySqlCommand.LastInsertedId;
-                
-                // Close only runs on success; when the command fails the connection stays open.
-                c.Close();
-
 
             }
             catch (Exception ex)
             {
                 Debug.writeLine("Database failed executing query '" + query + "' ", PelnoVik.Tools.ErrorLevel.FatalError, PelnoVik.Tools.ErrorType.Database, ex);
                 throw new Exception("Failed Executing query: " + ex.ToString());
-            }           
+            }
+            finally
+            {
+                c.Close();
+            }
 
             return insertionId;
 

@@ -78,8 +78,7 @@ namespace PelnoVik.Processor
             {
 
                 Debug.writeLine("Soap failed: ", ErrorLevel.Warning, i);
-                // Null here means the remote call failed; getConfig still passes it to
-                // updateConfigFile, which then dereferences it.
+                // Null here means the remote call failed; getConfig then keeps the cached settings.
                 return null;
             }
         }
@@ -135,7 +134,7 @@ namespace PelnoVik.Processor
                 data = pullConfig();
                 updateConfigFile(instance, data);
             }
-            return data;
+            return data ?? createConfigDataFromInstance(instance);
         }
 
         /// Update the service runner config file (an ini file) to reflect any changes to the peak and off-peak time.
@@ -161,15 +160,13 @@ namespace PelnoVik.Processor
                 DateTime peakStart = DateTime.Parse(configData.ConfigPeakStart);
                 DateTime peakEnd = DateTime.Parse(configData.ConfigPeakEnd);
 
-                int offPeak = 2;
-
                 if (DateTime.Now > peakStart && DateTime.Now < peakEnd)
                 {
-                    instance.set(programDomain, "everyNSeconds", offPeak.ToString());
+                    instance.set(programDomain, "everyNSeconds", configData.ConfigIntervalPeak);
                 }
                 else
                 {
-                    instance.set(programDomain, "everyNSeconds", offPeak.ToString());
+                    instance.set(programDomain, "everyNSeconds", configData.ConfigIntervalOff);
                 }
 
                 // we call the write inside the loop since we only want to do it once and break out
@@ -181,9 +178,10 @@ namespace PelnoVik.Processor
 
         protected void updateConfigFile(ConfigInstance instance, ConfigData data)
         {
+            if (data == null) return;
             // Stamped with the time of this write, which the one-hour freshness check in getConfig
             // reads back.
-            instance.set("File", "lastUpdated", DateTime.Now.ToString("dd/MM/yy HH:mm:ss"));
+            instance.set("File", "lastUpdated", DateTime.Now.ToString("dd/MM/yy HH:mm:ss", new CultureInfo("en-US")));
             instance.set("Config", "ConfigID", data.ConfigID);
             instance.set("Config", "ConfigPath", data.ConfigPath);
             instance.set("Config", "ConfigPeakStart", data.ConfigPeakStart);

@@ -113,7 +113,8 @@ namespace PelnoVik.Soap
         {
             get
             {
-                if (PCSoap.soap == null)
+                // A faulted client can't be used again, so a new one replaces it.
+                if (PCSoap.soap == null || PCSoap.soap.State == CommunicationState.Faulted)
                     return createBrilavelSoap();
                 else
                     return PCSoap.soap;

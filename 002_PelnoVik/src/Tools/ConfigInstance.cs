@@ -189,16 +189,13 @@ namespace PelnoVik.Tools
             set(domain, key, value.ToString());
         }
 
-        /// <summary>
-        /// Changes only the dictionary; the key's line stays in the line list, so write puts it
-        /// back in the file.
-        /// </summary>
         public void remove(string domain, string key)
         {
             if (!has(domain, key)) return;
 
             config[domain].Remove(key);
             if (config[domain].Keys.Count == 0) config.Remove(domain);
+            lines.RemoveAll(line => line.isEqual(domain, key));
         }
 
         public Dictionary<string, string> getDomain(string domain)
@@ -360,7 +357,6 @@ namespace PelnoVik.Tools
                     // changed.
                     oldConfig = this.config;
                     this.config = null;
-                    this.md5 = md5;
 
                     StreamReader text = new StreamReader(new FileStream(configFilename, FileMode.Open));
                     Debug.writeLine("Reading Config File " + configFilename);
@@ -369,6 +365,7 @@ namespace PelnoVik.Tools
                         parseConfigLine(text.ReadLine());
                     }
                     text.Close();
+                    this.md5 = md5;
                 }
                 catch (FileNotFoundException)
                 {
@@ -420,17 +417,18 @@ namespace PelnoVik.Tools
         }
 
         /// <summary>
-        /// Always returns true, even when writing failed.
+        /// Returns false when writing failed.
         /// </summary>
         public bool write(string configFilename)
         {
+            bool owned = false;
             try
             {
 
                 try
                 {
                     // Waits at most 500 ms, and continues writing even if the wait timed out.
-                    startMutex(500);
+                    owned = startMutex(500);
                     // FileMode.Create truncates the file, which is rewritten line by line from the
                     // in-memory list.
                     StreamWriter text = new StreamWriter(new FileStream(configFilename, FileMode.Create, FileAccess.Write));
@@ -443,12 +441,12 @@ namespace PelnoVik.Tools
                 }
                 catch
                 {
-                    // Empty Kill Error
+                    return false;
                 }
             }
             finally
             {
-                stopMutex();
+                if (owned) stopMutex();
             }
             return true;
         }
@@ -463,13 +461,13 @@ namespace PelnoVik.Tools
             return written;
         }
 
-        protected void startMutex(int millisecondsTimeout)
+        protected bool startMutex(int millisecondsTimeout)
         {
             // This mutex has no name, so it serializes only threads within this process.
             if (mutex == null)
                 mutex = new System.Threading.Mutex();
 
-            mutex.WaitOne(millisecondsTimeout);
+            return mutex.WaitOne(millisecondsTimeout);
         }
 
         protected void startMutex()

@@ -73,14 +73,13 @@ namespace PelnoVik.Tools
         {
             try
             {
-                StreamWriter stream = new StreamWriter(
+                using (StreamWriter stream = new StreamWriter(
                     new FileStream(filename
                                     , FileMode.Append)
-                );
-
-                stream.Write(message);
-
-                stream.Close();
+                ))
+                {
+                    stream.Write(message);
+                }
             }
             catch (Exception e)
             {
@@ -164,32 +163,37 @@ namespace PelnoVik.Tools
         }
 
         /// <summary>
-        /// Runs on its own thread when started through sendCommunicationToServer, so any exception
-        /// thrown here is not caught by the caller.
+        /// Runs on its own thread when started through sendCommunicationToServer, so a failure is
+        /// reported to the event log instead of being thrown.
         /// </summary>
         public static void sendCommunicationToServerAction()
         {
-            List<Dictionary<string, string>> rows = selectFromLogging("select communicationID_PK, logID_FK, status from communication where status = 0;");
-            foreach (Dictionary<string, string> r in rows)
+            try
             {
-                // The foreign key is concatenated into the query text, and only a single matching
-                // log row is sent; zero or several matches leave the communication row untouched.
-                List<Dictionary<string, string>> communicationRows = selectFromLogging("select * from logging where logID_PK = "+r["logID_FK"]+";");
-                if (communicationRows.Count == 1)
+                List<Dictionary<string, string>> rows = selectFromLogging("select communicationID_PK, logID_FK, status from communication where status = 0;");
+                foreach (Dictionary<string, string> r in rows)
                 {
-                    Dictionary<string, string> communicationRow = communicationRows[0];
-                    sendToLoggingServer(communicationRow["message"],
-                                        communicationRow["errorLevel"],
-                                        communicationRow["errorType"],
-                                        communicationRow["fileName"],
-                                        communicationRow["lineNumber"],
-                                        communicationRow["methodName"],
-                                        communicationRow["exceptionString"]);
-                    // The status update targets the logging table by log id, not the communication
-                    // row selected above.
-                    insertToLogging("update logging set status = 1 where logID_PK = " + r["logID_FK"] + ";");
-                }
+                    // The foreign key is concatenated into the query text, and only a single matching
+                    // log row is sent; zero or several matches leave the communication row untouched.
+                    List<Dictionary<string, string>> communicationRows = selectFromLogging("select * from logging where logID_PK = "+r["logID_FK"]+";");
+                    if (communicationRows.Count == 1)
+                    {
+                        Dictionary<string, string> communicationRow = communicationRows[0];
+                        sendToLoggingServer(communicationRow["message"],
+                                            communicationRow["errorLevel"],
+                                            communicationRow["errorType"],
+                                            communicationRow["fileName"],
+                                            communicationRow["lineNumber"],
+                                            communicationRow["methodName"],
+                                            communicationRow["exceptionString"]);
+                        insertToLogging("update communication set status = 1 where communicationID_PK = ?;", r["communicationID_PK"]);
+                    }
 
+                }
+            }
+            catch (Exception e)
+            {
+                writeEventLog("Cannot send communication to logging server '" + e.Message + "'", ErrorLevel.Error);
             }
 
         }
@@ -280,8 +284,7 @@ namespace PelnoVik.Tools
         }
 
         /// <summary>
-        /// The value passed as logID_FK is what writeToLogDatabase returns, which is the affected
-        /// row count and not a generated key.
+        /// The value passed as logID_FK is what writeToLogDatabase returns, the new log row's key.
         /// </summary>
         protected static string writeCommunicationToDatabase(string message, ErrorLevel level, ErrorType type, Exception ex)
         {
@@ -421,20 +424,24 @@ namespace PelnoVik.Tools
             return insertToLogging(query, new object[0]);
         }
         /// <summary>
-        /// Returns the affected row count as a string, not an insert id; the connection is not
-        /// closed if execution throws.
+        /// Returns the identity the statement generated on this connection, as a string.
         /// </summary>
         protected static string insertToLogging(string query, params object[] parameters)
         {
-            OleDbConnection con = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + getDatabasePath()+ ";");
-            con.Open();
-            IDbCommand cmd = con.CreateCommand();
-            cmd.CommandText = query;
-            addParameters(cmd, parameters);
-            int insertId  = cmd.ExecuteNonQuery();
+            using (OleDbConnection con = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + getDatabasePath()+ ";"))
+            {
+                con.Open();
+                IDbCommand cmd = con.CreateCommand();
+                cmd.CommandText = query;
+                addParameters(cmd, parameters);
+                cmd.ExecuteNonQuery();
+                cmd.Parameters.Clear();
+                cmd.CommandText = "select @@identity";
+                string insertId = cmd.ExecuteScalar().ToString();
 
-            con.Close();
-            return insertId.ToString();
+                con.Close();
+                return insertId;
+            }
         }
 
         protected static void addParameters(IDbCommand cmd, object[] parameters)
@@ -481,25 +488,29 @@ namespace PelnoVik.Tools
         {
             List<Dictionary<string, string>> rows = new List<Dictionary<string, string>>();
 
-            OleDbConnection con = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" +getDatabasePath() + ";");
-            con.Open();
-            IDbCommand cmd = con.CreateCommand();
-            cmd.CommandText = query;
-            addParameters(cmd, parameters);
-            IDataReader r = cmd.ExecuteReader();
-            while (r.Read())
+            using (OleDbConnection con = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" +getDatabasePath() + ";"))
             {
-                Dictionary<string, string> row = new Dictionary<string,string>();
-                for(int i=0; i<r.FieldCount; i++)
+                con.Open();
+                IDbCommand cmd = con.CreateCommand();
+                cmd.CommandText = query;
+                addParameters(cmd, parameters);
+                using (IDataReader r = cmd.ExecuteReader())
                 {
-                    string column = readValue(r, i);
-                    row.Add(r.GetName(i), column);
+                    while (r.Read())
+                    {
+                        Dictionary<string, string> row = new Dictionary<string,string>();
+                        for(int i=0; i<r.FieldCount; i++)
+                        {
+                            string column = readValue(r, i);
+                            row.Add(r.GetName(i), column);
+                        }
+                        rows.Add(row);
+                    }
                 }
-                rows.Add(row);
-            }
 
-            con.Close();
-            return rows;
+                con.Close();
+                return rows;
+            }
         }
         protected static string getErrorLevelString(ErrorLevel level)
         {

@@ -27,11 +27,12 @@ namespace PelnoVik.Tools
 
             // Values in the Email config section override the arguments, which act only as
             // defaults.
-            Email.host = Config.get("Email", "server", host);
+            // The host is set last, as it marks setup as done for other threads.
             Email.port = Config.get("Email", "port", port);
             Email.username = Config.get("Email", "username", username);
             Email.password = Config.get("Email", "password", password);
             Email.from = Config.get("Email", "from", from);
+            Email.host = Config.get("Email", "server", host);
 
         }
 
@@ -49,8 +50,9 @@ namespace PelnoVik.Tools
             SmtpClient client = new SmtpClient(host, int.Parse(port));
             client.EnableSsl = true;
             client.DeliveryMethod = SmtpDeliveryMethod.Network;
-            client.Credentials = new NetworkCredential(username, password);
+            // Clearing the default-credentials flag resets Credentials, so it comes first.
             client.UseDefaultCredentials = false;
+            client.Credentials = new NetworkCredential(username, password);
             MailMessage message = new MailMessage(from, to);
             message.Subject = subject;
             message.Body = body;
@@ -75,6 +77,11 @@ namespace PelnoVik.Tools
             catch (Exception e)
             {
                 return false;
+            }
+            finally
+            {
+                message.Dispose();
+                client.Dispose();
             }
 
             return true;

@@ -92,33 +92,35 @@ namespace PelnoVik.Tools
                 request.Credentials = new NetworkCredential(username, password);
                 request.ContentLength = f_info.Length;
 
-                Stream s = request.GetRequestStream();
-                s.WriteTimeout = 3600000;
-                //Duplication.  request.mcontentlength is the same as f_info.length
-                //Waste not - copy links from http://stackoverflow.com/questions/3101453/ftpwebrequest-uploading-files-from-a-linux-source
-                //http://stackoverflow.com/questions/13449694/download-files-with-ftpwebrequest-or-ftpwebresponse
-
-                //Read the local file in blocks and write each block to the request stream
-                BinaryReader br = new BinaryReader(new FileStream(localFilename, FileMode.Open, FileAccess.Read));
-                
-                while (true)
+                using (Stream s = request.GetRequestStream())
                 {
-                    // ReadBytes returns an empty array only at end of file, which ends the loop.
-                    byte[] localBuffer = br.ReadBytes(blockSize);
-                    if (localBuffer.Length == 0)
-                        break;
+                    s.WriteTimeout = 3600000;
+                    //Duplication.  request.mcontentlength is the same as f_info.length
+                    //Waste not - copy links from http://stackoverflow.com/questions/3101453/ftpwebrequest-uploading-files-from-a-linux-source
+                    //http://stackoverflow.com/questions/13449694/download-files-with-ftpwebrequest-or-ftpwebresponse
 
-                    s.Write(localBuffer, 0, localBuffer.Length);
+                    //Read the local file in blocks and write each block to the request stream
+                    using (BinaryReader br = new BinaryReader(new FileStream(localFilename, FileMode.Open, FileAccess.Read)))
+                    {
+                        while (true)
+                        {
+                            // ReadBytes returns an empty array only at end of file, which ends the loop.
+                            byte[] localBuffer = br.ReadBytes(blockSize);
+                            if (localBuffer.Length == 0)
+                                break;
+
+                            s.Write(localBuffer, 0, localBuffer.Length);
+                        }
+                    }
+                    // The request stream must be closed before GetResponse, or the upload is not
+                    // completed.
                 }
-                //The response object gives a status report from the server.
-                br.Close();
-                // The request stream must be closed before GetResponse, or the upload is not
-                // completed.
-                s.Close();
 
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
-                Debug.writeLine("Server Reponse: '" + response.StatusDescription + "'", ErrorLevel.Information, ErrorType.Network);
-                response.Close(); 
+                //The response object gives a status report from the server.
+                using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
+                {
+                    Debug.writeLine("Server Reponse: '" + response.StatusDescription + "'", ErrorLevel.Information, ErrorType.Network);
+                }
 
                 // Only the temporary compressed copy is deleted, never the caller's file. On
                 // failure it is left on disk.

@@ -23,22 +23,23 @@ namespace PelnoVik.Tools{
 		//---------------------------------------------------------------------------------
 		public static void compressFile(string inputFilename,string outputFilename){
 			// Reads the input in blockSize chunks; an empty ReadBytes result marks end of file.
-			BinaryReader inputFile=new BinaryReader(new FileStream(inputFilename,FileMode.Open,FileAccess.Read));
-			FileStream outputFile=new FileStream(outputFilename,FileMode.Create,FileAccess.Write);
+			using(BinaryReader inputFile=new BinaryReader(new FileStream(inputFilename,FileMode.Open,FileAccess.Read)))
+			using(FileStream outputFile=new FileStream(outputFilename,FileMode.Create,FileAccess.Write))
 			// leaveOpen is true, so outputFile is closed separately afterwards.
-			GZipStream compressionStream=new GZipStream(outputFile,CompressionMode.Compress,true);
-			for(;;){
-				byte[] data=inputFile.ReadBytes(blockSize);
-				if(data.Length==0){
-					break;
+			using(GZipStream compressionStream=new GZipStream(outputFile,CompressionMode.Compress,true)){
+				for(;;){
+					byte[] data=inputFile.ReadBytes(blockSize);
+					if(data.Length==0){
+						break;
+					}
+					compressionStream.Write(data,0,data.Length);
 				}
-				compressionStream.Write(data,0,data.Length);
+				compressionStream.Flush();
+				// Closing writes the gzip trailer; it must precede closing outputFile.
+				compressionStream.Close();
+				outputFile.Close();
+				inputFile.Close();
 			}
-			compressionStream.Flush();
-			// Closing writes the gzip trailer; it must precede closing outputFile.
-			compressionStream.Close();
-			outputFile.Close();
-			inputFile.Close();
 		}
 		//---------------------------------------------------------------------------------
 		public static byte[] decompress(byte[] gzip){

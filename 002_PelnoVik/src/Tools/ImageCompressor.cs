@@ -55,14 +55,14 @@ namespace PelnoVik.Tools
 
         public static string compressImageToString(FileInfo fileInfo)
         {
-            Image image = compressImageToImage(fileInfo);
-            return stringEncodeImage(image);
+            using (Image image = compressImageToImage(fileInfo))
+                return stringEncodeImage(image);
         }
 
         public static string compressImageToString(MemoryStream fileContent)
         {
-            Image image = compressImageToImage(fileContent);
-            return stringEncodeImage(image);
+            using (Image image = compressImageToImage(fileContent))
+                return stringEncodeImage(image);
         }
 
         protected static Image performCompress(FileInfo fileInfo)
@@ -71,7 +71,10 @@ namespace PelnoVik.Tools
             Debug.writeLine("Start Compress Image: " + fileInfo.FullName, ErrorLevel.Information);
             Debug.writeLine("Uncompressed Image Dimentions: " + image.Width + " x " + image.Height, ErrorLevel.Information);
             Debug.writeLine("Umcompressed Image File Size: " + (fileInfo.Length / 1024) + "KByte", ErrorLevel.Information);
-            return resizeImage(image);
+            Image resized = resizeImage(image);
+            // The loaded image keeps its file locked until it is disposed.
+            if (resized != image) image.Dispose();
+            return resized;
         }
 
         protected static Image performCompress(MemoryStream content)

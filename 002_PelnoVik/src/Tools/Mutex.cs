@@ -145,8 +145,7 @@ namespace PelnoVik.Tools
                 return false;
             }
 
-
-            grab();
+            // The probe in isInUse has already taken the mutex.
             return true;
         }
 

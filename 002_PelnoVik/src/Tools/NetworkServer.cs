@@ -75,7 +75,8 @@ namespace PelnoVik.Tools
                     return postParams;
                 }
 
-                postParams.Add(values[0], values[1]);
+                // A repeated name keeps its last value.
+                postParams[values[0]] = values[1];
                 Debug.writeLine("Post " + count + ": " + values[0] + " = " + values[1], ErrorLevel.Information);
                 count++;
             }
@@ -98,19 +99,28 @@ namespace PelnoVik.Tools
                 HttpListenerContext context = listener.GetContext();
                 Debug.writeLine(context.Request.HttpMethod + ": " + context.Request.Url.ToString(), ErrorLevel.Information);
 
-                if (this.requestProcessor != null)
+                try
                 {
-                    Dictionary<string, string> getParams = this.getGetParameters(context);
-                    Dictionary<string, string> postParams = this.getPostParameters(context);
+                    if (this.requestProcessor != null)
+                    {
+                        Dictionary<string, string> getParams = this.getGetParameters(context);
+                        Dictionary<string, string> postParams = this.getPostParameters(context);
 
-                    StreamWriter response = new StreamWriter(context.Response.OutputStream, System.Text.Encoding.UTF8);
-                    this.requestProcessor(context.Request.HttpMethod, context.Request.Url, getParams, postParams, ref response);
-                    
-                    response.Close();
+                        StreamWriter response = new StreamWriter(context.Response.OutputStream, System.Text.Encoding.UTF8);
+                        this.requestProcessor(context.Request.HttpMethod, context.Request.Url, getParams, postParams, ref response);
+                        
+                        response.Close();
+                    }
+                    else
+                    {
+                        context.Response.OutputStream.Close();
+                    }
                 }
-                else
+                catch (Exception e)
                 {
-                    context.Response.OutputStream.Close();
+                    // A failing request is dropped and the server keeps serving.
+                    Debug.writeLine("Failed serving request", ErrorLevel.Error, ErrorType.Network, e);
+                    context.Response.Abort();
                 }
             }
         }

@@ -31,9 +31,9 @@ namespace PelnoVik.Tools
             {
                 try
                 {
-                    StreamReader reader = new StreamReader(new FileStream(communicationFilename, FileMode.Open));
-                    string result = reader.ReadToEnd();
-                    reader.Close();
+                    string result;
+                    using (StreamReader reader = new StreamReader(new FileStream(communicationFilename, FileMode.Open)))
+                        result = reader.ReadToEnd();
                     Debug.writeLine("Successfully read pipe '" + communicationFilename + "'", ErrorLevel.Information, ErrorType.AccessRights);
 
                     delete();

@@ -12,10 +12,12 @@ namespace PelnoVik.Tools
 		/// </summary>
 		public static string read(string path, string name)
 		{
-            	RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(path);
-            	if (rk == null) return null;
-
-            	object val = rk.GetValue(name, null);
+            	object val;
+            	using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(path))
+            	{
+            		if (rk == null) return null;
+            		val = rk.GetValue(name, null);
+            	}
             	if (val != null)
                 	return val.ToString();
 
@@ -32,6 +34,7 @@ namespace PelnoVik.Tools
 
             		rk.SetValue(name, value);
 			rk.Flush();
+			rk.Close();
 		}
 
 		public static void delete(string path, string name)
@@ -42,6 +45,7 @@ namespace PelnoVik.Tools
             		// DeleteValue throws if the named value does not exist, though a missing key
             		// is ignored.
             		rk.DeleteValue(name);
+            		rk.Close();
 		}
 	}
 }

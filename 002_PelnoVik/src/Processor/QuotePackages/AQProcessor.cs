@@ -454,7 +454,7 @@ GROUP BY p.TransType, dd.myDate ";
                     PurchaseOrderData_V2 dataLine = row;
                     itemCount++;
                     purchaseOrderLineCount += int.Parse(dataLine.qtyOrdered);
-                    totalCost += double.Parse(dataLine.partCost);
+                    totalCost += double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
                     if (!supplierInvoiceNumberList.Contains(dataLine.supplierCreditNr))
                         supplierInvoiceNumberList.Add(dataLine.supplierCreditNr);
                 }
@@ -513,12 +513,12 @@ GROUP BY p.TransType, dd.myDate ";
                     itemCount++;
                     purchaseOrderLineCount += int.Parse(dataLine.qtyOrdered);
                     purchaseOrderReceivedLineCount += int.Parse(dataLine.qtySupplied);
-                    if (purchaseOrderLineCount <= purchaseOrderReceivedLineCount)
+                    if (int.Parse(dataLine.qtyOrdered) <= int.Parse(dataLine.qtySupplied))
                     {
                         purchaseOrderReceivedCreditLineCount++;
-                        totalCostReceived += double.Parse(dataLine.partCost);
+                        totalCostReceived += double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
                     }
-                    totalCost += double.Parse(dataLine.partCost);
+                    totalCost += double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
                     if (!supplierInvoiceNumberList.Contains(dataLine.supplierInvNr))
                         supplierInvoiceNumberList.Add(dataLine.supplierInvNr);
                 }
@@ -693,6 +693,9 @@ VALUES
             dict.Add("draftID", draftId);
             dict.Add("statusAry", validStatus);
             PCSoap.getWaitingPurchaseOrderList("JSON:" + JSON.encode(dict));
+            // Sent rows stay for getStoredLineStatus, marked unchanged so the next order does not resend them.
+            foreach (var row in validStatus)
+                row["oldStatusFlag"] = row["newStatusFlag"];
             poId = null;
             draftId = null;
         }
@@ -884,7 +887,7 @@ Part_cc
 
         protected String roundCurrency(double number)
         {
-           return (((int)(number * 100))/100.0).ToString();
+           return Math.Round(number, 2, MidpointRounding.AwayFromZero).ToString();
         }
 
         protected void updatePriceRollupsInAQ(String quoteNumber)
@@ -972,6 +975,7 @@ where Est_no = {1}";
     Part_list = {2}, 
     Adj_part_amt = {3}, 
     part_unit_list = {4},
+    Desp = '{7}',
     Part_trade = {8},
     Part_Remarks = '{9}', 
     Part_ord_status = IIF(Part_ord_status IS NULL OR Part_ord_status='','P', Part_ord_status),

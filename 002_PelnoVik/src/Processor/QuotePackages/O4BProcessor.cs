@@ -476,7 +476,7 @@ null, '{5}');";
             List<Dictionary<string, string>> results = DB.select(database, query, new object[] { dataLine.LineNo });
 
             if (results.Count != 1)
-                return "";
+                return "0";
 
             Dictionary<string, string> res = results[0];
             string tMarkupType = res["PTypeOfMarkup"];
@@ -485,6 +485,8 @@ null, '{5}');";
             Dictionary<string, string> descriptionJson = JSON.decode<Dictionary<string, string>>(dataLine.partDescn);
             double listExtendedPrice = double.Parse(descriptionJson["listPriceExtendedByQty"]);
             double costExtendedPrice = double.Parse(descriptionJson["costPriceExtendedByQty"]);
+            if (costExtendedPrice == 0)
+                return "0";
             string markUpRate = ((listExtendedPrice - costExtendedPrice) / costExtendedPrice).ToString();
             return markUpRate;
         }
@@ -588,7 +590,7 @@ false,{14});";
 
             string tInvDate = dataLine.dateReceived;
             if (tInvDate != "")
-                tInvDate = "'" + DateTime.Parse(tInvDate).ToString("yyyy-MM-dd") + "'";
+                tInvDate = "'" + (System.DateTime.ParseExact(tInvDate, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)).ToString("yyyy-MM-dd") + "'";
             else
                 tInvDate = "NULL";
 

@@ -404,10 +404,8 @@ FROM QUOTE_BODY";
             fullDescription = this.getCleanDescription(fullDescription, sideString);
             sideString = this.findSideLetter(sideString);
             
-            // These parse with the current culture, unlike toSqlNumber, so a comma-decimal culture
-            // would change how ListPrice is written into the SQL.
-            int LineQty = int.Parse(priceUpdate.quantityRequested);
-            double ListPrice = double.Parse(priceUpdate.insurerListPrice);
+            string LineQty = this.toSqlNumber(priceUpdate.quantityRequested);
+            string ListPrice = this.toSqlNumber(priceUpdate.insurerListPrice);
             string OrderStatus = "Not Ordered";
             
             DB.insert(this.database, sql,
@@ -494,9 +492,10 @@ where qh.QUH_NUMBER = '{0}'
             Debug.writeLine("Quote Image Directory '" + quoteImagesDir + "'", ErrorLevel.Notice);
             
             DirectoryInfo imagesDir = new DirectoryInfo(quoteImagesDir);
-            
-            // GetFiles throws if the quote's Quote\Images folder does not exist. No file filter is
-            // applied here.
+            if (!imagesDir.Exists)
+                return false;
+
+            // No file filter is applied here.
             List<FileInfo> images = imagesDir.GetFiles().ToList<FileInfo>();
 
             Debug.writeLine("Found '" + images.Count.ToString() + "' Images.", ErrorLevel.Information);

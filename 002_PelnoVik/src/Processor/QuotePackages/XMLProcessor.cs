@@ -25,6 +25,8 @@ namespace PelnoVik.Processor.QuotePackages
             DirectoryInfo di = new DirectoryInfo(baseDirectory);
             if (!di.Exists)
                 di.Create();
+            Directory.CreateDirectory(autoSavePath);
+            Directory.CreateDirectory(archivePath);
 
         }
         public override List<BaseQuote> getQuotesToUpdate()
@@ -36,8 +38,6 @@ namespace PelnoVik.Processor.QuotePackages
             // yields two quotes.
             List<FileInfo> allXmls = di.GetFiles("*.xml").ToList();
 
-            // The autosave folder must already exist, because GetFiles throws on a missing
-            // directory and only the base folder is created here.
             di = new DirectoryInfo(autoSavePath);
             allXmls.AddRange(di.GetFiles("*.xml").ToList());
 
@@ -64,8 +64,8 @@ namespace PelnoVik.Processor.QuotePackages
 
                     FileInfo fi = new FileInfo(xmlQuote.getPath());
                     // A failed move only gets logged, so the file stays where it was and the next
-                    // scan picks it up again. MoveTo fails if the archive folder is missing or
-                    // already holds a file with the same name.
+                    // scan picks it up again. MoveTo fails if the archive folder already holds a
+                    // file with the same name.
                     fi.MoveTo(archivePath + Path.DirectorySeparatorChar + fi.Name);
 
                 }
