@@ -186,7 +186,7 @@ namespace PelnoVik.Tools
                                             communicationRow["lineNumber"],
                                             communicationRow["methodName"],
                                             communicationRow["exceptionString"]);
-                        insertToLogging("update communication set status = 1 where communicationID_PK = ?;", r["communicationID_PK"]);
+                        insertToLogging("update communication set status = 1 where communicationID_PK = ?;", int.Parse(r["communicationID_PK"]));
                     }
 
                 }
