@@ -513,12 +513,13 @@ GROUP BY p.TransType, dd.myDate ";
                     itemCount++;
                     purchaseOrderLineCount += int.Parse(dataLine.qtyOrdered);
                     purchaseOrderReceivedLineCount += int.Parse(dataLine.qtySupplied);
+                    double lineCost = double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
                     if (int.Parse(dataLine.qtyOrdered) <= int.Parse(dataLine.qtySupplied))
                     {
                         purchaseOrderReceivedCreditLineCount++;
-                        totalCostReceived += double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
+                        totalCostReceived += lineCost;
                     }
-                    totalCost += double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
+                    totalCost += lineCost;
                     if (!supplierInvoiceNumberList.Contains(dataLine.supplierInvNr))
                         supplierInvoiceNumberList.Add(dataLine.supplierInvNr);
                 }
