@@ -12,12 +12,12 @@ namespace BrilaVelProcessorDebug
 
             // Config.read() must run first so the updater and processor lookup see the loaded
             // configuration.
-            BrilaVelUpgradeLoader pcul = new BrilaVelUpgradeLoader();
+            BrilaVelUpgradeLoader upgradeLoader = new BrilaVelUpgradeLoader();
             // Runs the updater before locating the processor, so a freshly updated module can be
             // picked.
-            pcul.runLatestUpdater();
-            Assembly processorAssembly = pcul.getLatestProcessor();
-            pcul.runLatestProcessor(processorAssembly);
+            upgradeLoader.runLatestUpdater();
+            Assembly processorAssembly = upgradeLoader.getLatestProcessor();
+            upgradeLoader.runLatestProcessor(processorAssembly);
         }
     }
 }

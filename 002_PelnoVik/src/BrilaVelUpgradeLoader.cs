@@ -46,10 +46,10 @@ namespace PelnoVik
             String pathToMaxDll = getLatestLocalDLLPath();
 
             Assembly dll = Assembly.LoadFile(pathToMaxDll);
-            Type SomeTypeObjectType = dll.GetType("PelnoVik.BrilaVelUpgradeLoader");
-            object obj = Activator.CreateInstance(SomeTypeObjectType);
+            Type loaderType = dll.GetType("PelnoVik.BrilaVelUpgradeLoader");
+            object loader = Activator.CreateInstance(loaderType);
 
-            SomeTypeObjectType.InvokeMember("updateDLL", BindingFlags.InvokeMethod, null, obj, null);
+            loaderType.InvokeMember("updateDLL", BindingFlags.InvokeMethod, null, loader, null);
         }
 
         public void updateDLL() 
@@ -76,10 +76,10 @@ namespace PelnoVik
                     Debug.writeLine("Writing to harddrive and using memory", ErrorLevel.Information, ErrorType.Network);
                     Assembly dll = Assembly.Load(dllBytes);
 
-                    Type SomeTypeObjectType = dll.GetType("PelnoVik.BrilaVelProcessorMain");
-                    object obj = Activator.CreateInstance(SomeTypeObjectType);
+                    Type processorType = dll.GetType("PelnoVik.BrilaVelProcessorMain");
+                    object processor = Activator.CreateInstance(processorType);
 
-                    String version = (String)SomeTypeObjectType.InvokeMember("getVersion", BindingFlags.InvokeMethod, null, obj, null);
+                    String version = (String)processorType.InvokeMember("getVersion", BindingFlags.InvokeMethod, null, processor, null);
 
                     String path = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "PelnoVik" + version + ".dll");
                     if (!System.IO.File.Exists(path))
@@ -154,10 +154,10 @@ namespace PelnoVik
             try
             {
                 Debug.writeLine("Executing dll processSingle", ErrorLevel.Information, ErrorType.Unknown);
-                Type SomeTypeObjectType = dll.GetType("PelnoVik.BrilaVelProcessorMain");
-                object obj = Activator.CreateInstance(SomeTypeObjectType);
+                Type processorType = dll.GetType("PelnoVik.BrilaVelProcessorMain");
+                object processor = Activator.CreateInstance(processorType);
 
-                SomeTypeObjectType.InvokeMember("processSingle", BindingFlags.InvokeMethod, null, obj, null);
+                processorType.InvokeMember("processSingle", BindingFlags.InvokeMethod, null, processor, null);
             }
             catch (Exception e)
             {
