@@ -50,8 +50,7 @@ namespace PelnoVik.Soap
             string retVal = "";
             foreach (var arg in args)
             {
-                string strType = arg.GetType().ToString();
-                switch (strType)
+                switch (arg.GetType().ToString())
                 {
                     case "System.String[]":
                         string[] strings = (string[])arg;
@@ -128,8 +127,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling verifyPartsUpdate " + PCSoap.convertArgs(clientId, draftId, draftItemId), ErrorLevel.Information, ErrorType.PCSoap);
-                bool retVal = use.verifyPartsUpdate(clientId, draftId, draftItemId);
-                return retVal;
+                return use.verifyPartsUpdate(clientId, draftId, draftItemId);
             }
             catch (Exception e)
             {
@@ -143,8 +141,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling updateNewItemLineNo " + PCSoap.convertArgs(clientId, draftItemId, newLineNumber), ErrorLevel.Information, ErrorType.PCSoap);
-                bool retVal = use.updateNewItemLineNo(clientId, draftItemId, newLineNumber);
-                return retVal;
+                return use.updateNewItemLineNo(clientId, draftItemId, newLineNumber);
             }
             catch (Exception e)
             {
@@ -158,8 +155,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling UploadImage " + PCSoap.convertArgs(clientId, importId, imageContent), ErrorLevel.Information, ErrorType.PCSoap);
-                bool retVal = use.UploadImage(clientId, importId, imageContent);
-                return retVal;
+                return use.UploadImage(clientId, importId, imageContent);
             }
             catch (Exception e)
             {
@@ -173,8 +169,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling SendData " + PCSoap.convertArgs(clientId, header, lines), ErrorLevel.Information, ErrorType.PCSoap);
-                int retVal = use.SendData(clientId, header, lines);
-                return retVal;
+                return use.SendData(clientId, header, lines);
             }
             catch (Exception e)
             {
@@ -188,8 +183,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling GetConfig " + PCSoap.convertArgs(clientId), ErrorLevel.Information, ErrorType.PCSoap);
-                var retVal = use.GetConfig(clientId);
-                return retVal;
+                return use.GetConfig(clientId);
             }
             catch (Exception e)
             {
@@ -204,8 +198,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling GetList " + PCSoap.convertArgs(clientId), ErrorLevel.Information, ErrorType.PCSoap);
-                var retVal = use.GetList(clientId);
-                return retVal;
+                return use.GetList(clientId);
             }
             catch (Exception e)
             {
@@ -220,8 +213,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling ClearList " + PCSoap.convertArgs(clientId, quoteNumbers), ErrorLevel.Information, ErrorType.PCSoap);
-                var retVal = use.ClearList(clientId, quoteNumbers);
-                return retVal;
+                return use.ClearList(clientId, quoteNumbers);
             }
             catch (Exception e)
             {
@@ -236,8 +228,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling GetWaitingPurchaseOrderList " + PCSoap.convertArgs(clientId), ErrorLevel.Information, ErrorType.PCSoap);
-                var orderList = use.GetWaitingPurchaseOrderList(clientId);
-                return orderList;
+                return use.GetWaitingPurchaseOrderList(clientId);
             }
             catch (Exception e)
             {
@@ -252,8 +243,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling GetPurchaseOrders_V2 " + PCSoap.convertArgs(clientId, quoteNumber), ErrorLevel.Information, ErrorType.PCSoap);
-                var retVal = use.GetPurchaseOrders_V2(clientId, quoteNumber);
-                return retVal;
+                return use.GetPurchaseOrders_V2(clientId, quoteNumber);
             }
             catch (Exception e)
             {
@@ -268,8 +258,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling PurchaseOrderSynced " + PCSoap.convertArgs(clientId, quoteNumber), ErrorLevel.Information, ErrorType.PCSoap);
-                var retVal = use.PurchaseOrderSynced(clientId, quoteNumber);
-                return retVal;
+                return use.PurchaseOrderSynced(clientId, quoteNumber);
             }
             catch (Exception e)
             {
@@ -284,8 +273,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling fetchAllPriceUpdates " + PCSoap.convertArgs(clientId), ErrorLevel.Information, ErrorType.PCSoap);
-                var retVal = use.fetchAllPriceUpdates(clientId);
-                return retVal;
+                return use.fetchAllPriceUpdates(clientId);
             }
             catch (Exception e)
             {
@@ -300,8 +288,7 @@ namespace PelnoVik.Soap
             try
             {
                 Debug.writeLine("Calling fetchSinglePriceUpdates " + PCSoap.convertArgs(clientId, quoteNumber), ErrorLevel.Information, ErrorType.PCSoap);
-                var retVal = use.fetchSinglePriceUpdates(clientId, quoteNumber);
-                return retVal;
+                return use.fetchSinglePriceUpdates(clientId, quoteNumber);
             }
             catch (Exception e)
             {
