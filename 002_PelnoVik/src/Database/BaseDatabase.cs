@@ -44,7 +44,7 @@ namespace PelnoVik.Database
             }
             else if (type == typeof(String))
             {
-                return (String)dataReader.GetString(i);
+                return dataReader.GetString(i);
             }
             else if (type == typeof(DateTime))
             {
@@ -53,9 +53,7 @@ namespace PelnoVik.Database
             }
             else if (type == typeof(Byte[]))
             {
-                object read = dataReader.GetValue(i);
-                byte[] val = (byte[])read;
-                return convertBytes(val);
+                return convertBytes((byte[])dataReader.GetValue(i));
             }
 
             return dataReader.GetValue(i) + "";
@@ -77,10 +75,7 @@ namespace PelnoVik.Database
                     Dictionary<String, String> row = new Dictionary<String, String>();
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
-                        IDataReader dataReader = reader;
-
-                        String val = readValue(dataReader, i);
-                        row.Add(reader.GetName(i), val);
+                        row.Add(reader.GetName(i), readValue(reader, i));
                     }
                     rows.Add(row);
                 }
@@ -112,9 +107,7 @@ namespace PelnoVik.Database
                     Dictionary<String, String> row = new Dictionary<String, String>();
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
-                        IDataReader dataReader = reader;
-                        String val = readValue(dataReader, i);
-                        row.Add(reader.GetName(i), val);
+                        row.Add(reader.GetName(i), readValue(reader, i));
                     }
                     callback(row, arguments);
 
@@ -147,9 +140,7 @@ namespace PelnoVik.Database
                     Dictionary<String, String> row = new Dictionary<String, String>();
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
-                        IDataReader dataReader = reader;
-                        String val = readValue(dataReader, i);
-                        row.Add(reader.GetName(i), val);
+                        row.Add(reader.GetName(i), readValue(reader, i));
                     }
                     rows.Add(row);
                     if (rows.Count >= batchSize)
@@ -183,12 +174,12 @@ namespace PelnoVik.Database
         {
             Debug.writeLine(query, ErrorLevel.ModifyQuery, ErrorType.Database);
             IDbConnection dbcon = getConnection();
-            int lastInsertId = 0;
+            int affectedRows = 0;
             try
             {
                 IDbCommand dbcmd = dbcon.CreateCommand();
                 dbcmd.CommandText = query;
-                lastInsertId = dbcmd.ExecuteNonQuery();
+                affectedRows = dbcmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -199,7 +190,7 @@ namespace PelnoVik.Database
             {
                 dbcon.Close();
             }
-            return lastInsertId;
+            return affectedRows;
         }
 
         public int insert(string query) { return insert(query, true); }

@@ -121,26 +121,26 @@ namespace PelnoVik.Database
 
                 if (i == 0)
                 {
-                    string HTMLheader = "|";
+                    string headerLine = "|";
                     for (int j = 0; j < keys.Count; j++)
                     {
                         string key = keys[j];
                         string value = key.PadRight(columnWidths[j], ' ');
-                        HTMLheader += value + "|";
+                        headerLine += value + "|";
 
                     }
-                    Debug.writeLine(HTMLheader, ErrorLevel.Audit, ErrorType.Database);
+                    Debug.writeLine(headerLine, ErrorLevel.Audit, ErrorType.Database);
                 }
 
-                string HTMLsingle = "|";
+                string rowLine = "|";
                 for (int j = 0; j < keys.Count; j++)
                 {
                     string key = keys[j];
                     string value = result[key].PadRight(columnWidths[j], ' ');
-                    HTMLsingle += value + "|";
+                    rowLine += value + "|";
                 }
 
-                Debug.writeLine(HTMLsingle, ErrorLevel.Audit, ErrorType.Database);
+                Debug.writeLine(rowLine, ErrorLevel.Audit, ErrorType.Database);
             }
         }
 

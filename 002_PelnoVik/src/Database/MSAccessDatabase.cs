@@ -132,10 +132,9 @@ namespace PelnoVik.Database
             {
                 if (o != null && o.GetType() == typeof(string))
                 {
-                    string s = (string)o;
-                    string s2 = s.Replace("'", "''");
-                    s2 = s2.Replace("\"", "\"\"");
-                    output.Add(s2);
+                    string escaped = ((string)o).Replace("'", "''");
+                    escaped = escaped.Replace("\"", "\"\"");
+                    output.Add(escaped);
                 }
                 else
                 {
@@ -186,7 +185,7 @@ namespace PelnoVik.Database
                 return;
             //Good primer on this: http://www.codeproject.com/Articles/11203/Get-Data-Types-from-an-MS-Access-Database
             OleDbConnection conn = (OleDbConnection)getConnection();
-            DataTable sc=conn.GetSchema("Columns");
+            DataTable columnsSchema=conn.GetSchema("Columns");
             conn.Close();
             // Column positions in the schema table are looked up by name rather than assumed, and
             // the scan stops once all four are found. If one is missing its index stays -1 and row
@@ -195,9 +194,9 @@ namespace PelnoVik.Database
             int columnNameIndex = -1;
             int columnTypeIndex = -1;
             int columnOrdinalIndex = -1;
-            for (int i=0;i<sc.Columns.Count;i++)
+            for (int i=0;i<columnsSchema.Columns.Count;i++)
             {
-                DataColumn col = sc.Columns[i];
+                DataColumn col = columnsSchema.Columns[i];
                 if (col.ColumnName == "TABLE_NAME")
                     tableNameIndex = i;
                 if (col.ColumnName == "COLUMN_NAME")
@@ -216,7 +215,7 @@ namespace PelnoVik.Database
             schema = new Dictionary<string, List<DatabaseColumn>>();        
             // Each row of the "Columns" schema is one column of one table; tables appear the first
             // time one of their columns is seen.
-            foreach (DataRow row in sc.Rows)
+            foreach (DataRow row in columnsSchema.Rows)
             {
                 string tableName = row[tableNameIndex].ToString();
 
@@ -237,9 +236,8 @@ namespace PelnoVik.Database
                 schema[tableName].Add(new DatabaseColumn(columnName, columnType, int.Parse(columnOrdinal)));
 
             }
-            foreach(string key in schema.Keys)
+            foreach(string tableName in schema.Keys)
             {
-                string tableName = key;
                 // A throwaway DatabaseColumn serves as the comparer, putting each table's columns
                 // in ordinal order.
                 schema[tableName].Sort(new DatabaseColumn("",DatabaseColumn.ColumnType.COLUMNTYPE_BOOLEAN,0));

@@ -121,15 +121,14 @@ namespace PelnoVik.Database
             MySqlConnection c = null;
             try
             {
-                var Conn = new MySqlConnectionStringBuilder();
-                Conn.Server = server;
-                Conn.Port = port;
-                Conn.Database = database;
-                Conn.UserID = username;
-                Conn.Password = password;
-                string connectionString = Conn.ToString();
+                var builder = new MySqlConnectionStringBuilder();
+                builder.Server = server;
+                builder.Port = port;
+                builder.Database = database;
+                builder.UserID = username;
+                builder.Password = password;
 
-                 c = new MySqlConnection(connectionString);
+                c = new MySqlConnection(builder.ToString());
                 c.Open();
 
             }
@@ -194,7 +193,7 @@ namespace PelnoVik.Database
                 MySqlCommand mySqlCommand = (MySqlCommand)cmd;
                 cmd.CommandText = query;
 
-                insertionId  = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
                 insertionId = (int)mySqlCommand.LastInsertedId;
 
             }
