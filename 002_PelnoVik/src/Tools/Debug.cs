@@ -38,7 +38,7 @@ namespace PelnoVik.Tools
         public static bool showErrorType = true;
         public static int errorLevel = 14;
  
-        public static int debugStream = 4;// default ot event log
+        public static int debugStream = (int)Stream.EventLog;
 
         protected static string memoryLog = "";
 
@@ -175,17 +175,17 @@ namespace PelnoVik.Tools
                 {
                     // The foreign key is concatenated into the query text, and only a single matching
                     // log row is sent; zero or several matches leave the communication row untouched.
-                    List<Dictionary<string, string>> communicationRows = selectFromLogging("select * from logging where logID_PK = "+r["logID_FK"]+";");
-                    if (communicationRows.Count == 1)
+                    List<Dictionary<string, string>> logRows = selectFromLogging("select * from logging where logID_PK = "+r["logID_FK"]+";");
+                    if (logRows.Count == 1)
                     {
-                        Dictionary<string, string> communicationRow = communicationRows[0];
-                        sendToLoggingServer(communicationRow["message"],
-                                            communicationRow["errorLevel"],
-                                            communicationRow["errorType"],
-                                            communicationRow["fileName"],
-                                            communicationRow["lineNumber"],
-                                            communicationRow["methodName"],
-                                            communicationRow["exceptionString"]);
+                        Dictionary<string, string> logRow = logRows[0];
+                        sendToLoggingServer(logRow["message"],
+                                            logRow["errorLevel"],
+                                            logRow["errorType"],
+                                            logRow["fileName"],
+                                            logRow["lineNumber"],
+                                            logRow["methodName"],
+                                            logRow["exceptionString"]);
                         insertToLogging("update communication set status = 1 where communicationID_PK = ?;", int.Parse(r["communicationID_PK"]));
                     }
 
@@ -251,9 +251,7 @@ namespace PelnoVik.Tools
             // The range runs from today's midnight to tomorrow's midnight in Jet date literal
             // form, e.g. #2024-01-01# to #2024-01-02#.
             string timestampFrom = DateTime.Now.ToString("yyyy-MM-dd");
-            DateTime dateTime = DateTime.Now;
-            dateTime = dateTime.AddDays(1);
-            string timestampTo = dateTime.ToString("yyyy-MM-dd");
+            string timestampTo = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd");
             string filename = System.IO.Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location);
             string exceptionFilename = getExceptionFileName(ex);
             string exceptionLineNumber = getExceptionLineNumber(ex);
@@ -288,11 +286,11 @@ namespace PelnoVik.Tools
         /// </summary>
         protected static string writeCommunicationToDatabase(string message, ErrorLevel level, ErrorType type, Exception ex)
         {
-           var query = insertToLogging("insert into communication (messageID_PK, logID_FK, status) values (null, " +
+           string communicationId = insertToLogging("insert into communication (messageID_PK, logID_FK, status) values (null, " +
                                                     writeToLogDatabase(message, level, type, ex) +
                                                     ",0);");
             sendCommunicationToServer();
-            return query;
+            return communicationId;
         }
 
         protected static void sendToLoggingServer(string message, ErrorLevel level, ErrorType type, Exception ex)
@@ -369,8 +367,7 @@ namespace PelnoVik.Tools
         {
             if (ex == null) return "";
 
-            string of = getStackFrame(ex).GetFileName();
-            return of ??  "Offset";
+            return getStackFrame(ex).GetFileName() ?? "Offset";
         }
         /// <summary>
         /// A zero line number means no symbols were found, so the IL offset is returned instead and
@@ -400,10 +397,10 @@ namespace PelnoVik.Tools
         protected static string writeToLogDatabase(string message, ErrorLevel level, ErrorType type, Exception ex)
         {
             string binaryName = System.IO.Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location);
-            string rawErrorType = getErrorLevelString(level);
+            string errorLevelName = getErrorLevelString(level);
             string created = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             string errorType = getErrorTypeString(type);
-            string rawMessage = escapeString(message);
+            string escapedMessage = escapeString(message);
             string fileName = getExceptionFileName(ex);
             string lineNumber = getExceptionLineNumber(ex);
             string methodName = getExceptionMethodName(ex);
@@ -415,7 +412,7 @@ namespace PelnoVik.Tools
             return insertToLogging("INSERT INTO logging (binaryName, errorLevel, created, message, errorType, fileName, lineNumber, methodName, exceptionString) \r\n" +
                                     "                                    VALUES \r\n" +
                                     "                                (?, ?,'" + created + "', ?, ?, ?, ?, ?, ?)",
-                                    binaryName, rawErrorType, rawMessage, errorType, fileName, lineNumber, methodName, exceptionMessage
+                                    binaryName, errorLevelName, escapedMessage, errorType, fileName, lineNumber, methodName, exceptionMessage
                                     );
 
         }
@@ -452,7 +449,7 @@ namespace PelnoVik.Tools
             {
                 IDbDataParameter dataParameter = cmd.CreateParameter();
                 // A null argument is sent as DBNull so the provider writes SQL NULL.
-                dataParameter.Value = parameter ?? (object)DBNull.Value;
+                dataParameter.Value = parameter ?? DBNull.Value;
                 cmd.Parameters.Add(dataParameter);
             }
         }
@@ -470,8 +467,7 @@ namespace PelnoVik.Tools
             else if (type == typeof(string)) return dataReader.GetString(i);
             else if (type == typeof(DateTime))
             {
-                DateTime x = dataReader.GetDateTime(i);
-                return x.ToString("yyyy-MM-dd HH:mm:ss");
+                return dataReader.GetDateTime(i).ToString("yyyy-MM-dd HH:mm:ss");
             }
             else
                 return dataReader.GetValue(i).ToString();
@@ -501,8 +497,7 @@ namespace PelnoVik.Tools
                         Dictionary<string, string> row = new Dictionary<string,string>();
                         for(int i=0; i<r.FieldCount; i++)
                         {
-                            string column = readValue(r, i);
-                            row.Add(r.GetName(i), column);
+                            row.Add(r.GetName(i), readValue(r, i));
                         }
                         rows.Add(row);
                     }
