@@ -24,8 +24,7 @@ namespace PelnoVik.Tools
         public static string getVersion()
         {
             DirectoryInfo d = new DirectoryInfo(Config.use.path());
-            FileInfo[] Files = d.GetFiles("*.ver");
-            foreach (FileInfo file in Files)
+            foreach (FileInfo file in d.GetFiles("*.ver"))
             {
                 StreamReader r = new StreamReader(file.Open(FileMode.Open, FileAccess.Read));
                 string str = r.ReadToEnd();

@@ -46,9 +46,9 @@ namespace PelnoVik.Tools
         public void writeManifest(string filename)
         {
             StreamWriter sw = new StreamWriter(new FileStream(filename, FileMode.Create));
-            foreach (string mstr in manifest)
+            foreach (string line in manifest)
             {
-                sw.WriteLine(mstr);
+                sw.WriteLine(line);
             }
             sw.Close();
             manifest = new List<string>();
@@ -59,8 +59,8 @@ namespace PelnoVik.Tools
             {
                 Debug.writeLine("Opening FTP Connection", ErrorLevel.Notice, ErrorType.Network);
                 Debug.writeLine("Reading local file '" + localFilename + "'", ErrorLevel.Information, ErrorType.Network);
-                FileInfo f_info = new FileInfo(localFilename);
-                string originalUncompressedFileSize = f_info.Length.ToString();
+                FileInfo fileInfo = new FileInfo(localFilename);
+                string originalUncompressedFileSize = fileInfo.Length.ToString();
                 string compressionState = "0";
                 if (useCompression)
                 {
@@ -74,8 +74,8 @@ namespace PelnoVik.Tools
                     remoteFilename += ".csgz";
 
                 }
-                f_info = new FileInfo(localFilename);
-                string compressedFileSize = f_info.Length.ToString();
+                fileInfo = new FileInfo(localFilename);
+                string compressedFileSize = fileInfo.Length.ToString();
                 // Manifest line format: remote name|sent size|compressed flag (1 or 0)|original
                 // size, for example "a.txt.csgz|512|1|2048". It is added before the transfer, so a
                 // failed upload still leaves its entry.
@@ -90,12 +90,12 @@ namespace PelnoVik.Tools
                 request.Method = WebRequestMethods.Ftp.UploadFile;
 
                 request.Credentials = new NetworkCredential(username, password);
-                request.ContentLength = f_info.Length;
+                request.ContentLength = fileInfo.Length;
 
                 using (Stream s = request.GetRequestStream())
                 {
                     s.WriteTimeout = 3600000;
-                    //Duplication.  request.mcontentlength is the same as f_info.length
+                    //Duplication.  request.mcontentlength is the same as fileInfo.length
                     //Waste not - copy links from http://stackoverflow.com/questions/3101453/ftpwebrequest-uploading-files-from-a-linux-source
                     //http://stackoverflow.com/questions/13449694/download-files-with-ftpwebrequest-or-ftpwebresponse
 

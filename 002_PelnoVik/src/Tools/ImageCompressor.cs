@@ -49,8 +49,7 @@ namespace PelnoVik.Tools
 
         public static string compressImageToString(string filename)
         {
-            FileInfo info = new FileInfo(filename);
-            return compressImageToString(info);
+            return compressImageToString(new FileInfo(filename));
         }
 
         public static string compressImageToString(FileInfo fileInfo)
@@ -106,8 +105,7 @@ namespace PelnoVik.Tools
             image.Save(stream, codecInformation, encoderParameters);
             long endPosition = stream.Position;
             Debug.writeLine("Compressed Image File Size: " + ((endPosition - startPosition) / 1024) + "KByte", ErrorLevel.Information);
-            Byte[] arr = stream.ToArray();
-            return Convert.ToBase64String(arr);
+            return Convert.ToBase64String(stream.ToArray());
         }
 
         public static Image compressImageToImage(FileInfo fileInfo)

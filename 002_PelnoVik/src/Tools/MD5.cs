@@ -9,20 +9,17 @@ namespace PelnoVik.Tools
 	public class MD5
 	{
 		/// <summary>
-		/// Input is encoded as UTF-8 despite the variable name, so non-ASCII text hashes as its
-		/// UTF-8 bytes.
+		/// Input is encoded as UTF-8, so non-ASCII text hashes as its UTF-8 bytes.
 		/// </summary>
 		public static string getMD5Hash(string input)
 		{
-			Encoding ascii = new UTF8Encoding();
-			byte[] bs = ascii.GetBytes(input);
-			return getMD5Hash(bs);
+			return getMD5Hash(new UTF8Encoding().GetBytes(input));
     		}
 
     		public static string getMD5Hash(byte[] data)
     		{
-    			MD5CryptoServiceProvider x = new MD5CryptoServiceProvider();
-    			byte[] bs = x.ComputeHash(data);
+    			MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+    			byte[] bs = md5.ComputeHash(data);
     			// Produces 32 lowercase hex characters with no separators, the same form ToHex
     			// would give.
     			return BitConverter.ToString(bs).Replace("-", "").ToLower();

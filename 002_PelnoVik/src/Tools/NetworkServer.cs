@@ -143,7 +143,7 @@ namespace PelnoVik.Tools
                     // Sends a dummy request to wake the blocked GetContext so the loop can see
                     // active is false. Join then waits up to one second; the listener is closed,
                     // releasing the port, before the thread is aborted.
-                    Network.post(("http://127.0.0.1:" + this.port + "/"), new Dictionary<string, string>());
+                    Network.post("http://127.0.0.1:" + this.port + "/", new Dictionary<string, string>());
                     this.thread.Join(1000);
                     this.listener.Close();
                     this.thread.Abort();

@@ -69,8 +69,7 @@ namespace PelnoVik.Tools
 
             foreach (DriveInfo d in allDrives)
             {
-                DriveType type = d.DriveType;
-                switch (type)
+                switch (d.DriveType)
                 {
                     // Only fixed drives are kept; removable, network, optical and RAM drives are
                     // skipped.
@@ -208,8 +207,7 @@ namespace PelnoVik.Tools
         //From: http://stackoverflow.com/questions/20468172/create-directory-accessable-by-all-user-programmatically
         public static bool setEveryoneAccess(DirectoryInfo directory)
         {
-            string path = directory.FullName;
-            return setEveryoneAccess(path);
+            return setEveryoneAccess(directory.FullName);
         }
         #endregion
     }
