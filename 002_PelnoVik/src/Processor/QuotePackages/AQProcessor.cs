@@ -409,7 +409,7 @@ GROUP BY p.TransType, dd.myDate ";
                 itemReturnQty = int.Parse(returnsRow[0]["cnt"]);
             }
 
-            String partLogSQLUpdate = @"UPDATE ovd SET 
+            String ovdSQLUpdate = @"UPDATE ovd SET 
                         Part_ord_date = IIF('{0}' = 'NULL', NULL, '{0}'),
                         Part_ord_no = '{5}',
                         Part_sup = '{1}',
@@ -419,7 +419,7 @@ GROUP BY p.TransType, dd.myDate ";
                         Part_return_date = IIF('{7}' = 'NULL', NULL, '{7}')
                     where Est_no = {4}";
 
-            DB.update(this.AQQTEDatabase, partLogSQLUpdate, sqlText(poDate), sqlText(maxLengthString(supplierName, 30)), itemReturnQty.ToString(), receivedDate, sqlNumber(header.quoteNr), orderedQty.ToString(), returnedQty.ToString(), returnedDate);
+            DB.update(this.AQQTEDatabase, ovdSQLUpdate, sqlText(poDate), sqlText(maxLengthString(supplierName, 30)), itemReturnQty.ToString(), receivedDate, sqlNumber(header.quoteNr), orderedQty.ToString(), returnedQty.ToString(), returnedDate);
         }
 
         private void writePurchaseOrderHeader(PurchaseOrderHeader_V2 header, List<PurchaseOrderData_V2> dataLines)
@@ -449,9 +449,8 @@ GROUP BY p.TransType, dd.myDate ";
             if (header.isCredit == "1")
             {
                 transactionType = "RTN";
-                foreach (var row in dataLines)
+                foreach (PurchaseOrderData_V2 dataLine in dataLines)
                 {
-                    PurchaseOrderData_V2 dataLine = row;
                     itemCount++;
                     purchaseOrderLineCount += int.Parse(dataLine.qtyOrdered);
                     totalCost += double.Parse(dataLine.partCost) * int.Parse(dataLine.qtyOrdered);
@@ -462,9 +461,8 @@ GROUP BY p.TransType, dd.myDate ";
             else
             {   
                 Debug.writeLine("Processing for invoices");
-                foreach (var row in dataLines)
+                foreach (PurchaseOrderData_V2 dataLine in dataLines)
                 {
-                    PurchaseOrderData_V2 dataLine = row;
                     
                     try
                     {
@@ -527,12 +525,12 @@ GROUP BY p.TransType, dd.myDate ";
                 transactionType = "ORD";
             }
 
-            foreach (String poNumber in invoicesForPOs.Keys)
+            foreach (String supplierInvoiceNumber in invoicesForPOs.Keys)
             {
-                if (invoiceExists(invoicesForPOs[poNumber]["quoteNumber"], poNumber, invoicesForPOs[poNumber]["poNumber"]))
-                    updateInvoice(invoicesForPOs[poNumber]["quoteNumber"], poNumber, invoicesForPOs[poNumber]["listPrice"], invoicesForPOs[poNumber]["buyPrice"], invoicesForPOs[poNumber]["invoiceTotal"], invoicesForPOs[poNumber]["reciptDate"]);
+                if (invoiceExists(invoicesForPOs[supplierInvoiceNumber]["quoteNumber"], supplierInvoiceNumber, invoicesForPOs[supplierInvoiceNumber]["poNumber"]))
+                    updateInvoice(invoicesForPOs[supplierInvoiceNumber]["quoteNumber"], supplierInvoiceNumber, invoicesForPOs[supplierInvoiceNumber]["listPrice"], invoicesForPOs[supplierInvoiceNumber]["buyPrice"], invoicesForPOs[supplierInvoiceNumber]["invoiceTotal"], invoicesForPOs[supplierInvoiceNumber]["reciptDate"]);
                 else
-                    insertInvoice(invoicesForPOs[poNumber]["quoteNumber"], invoicesForPOs[poNumber]["companyName"], invoicesForPOs[poNumber]["listPrice"], invoicesForPOs[poNumber]["buyPrice"], poNumber, invoicesForPOs[poNumber]["invoiceTotal"], invoicesForPOs[poNumber]["reciptDate"]);
+                    insertInvoice(invoicesForPOs[supplierInvoiceNumber]["quoteNumber"], invoicesForPOs[supplierInvoiceNumber]["companyName"], invoicesForPOs[supplierInvoiceNumber]["listPrice"], invoicesForPOs[supplierInvoiceNumber]["buyPrice"], supplierInvoiceNumber, invoicesForPOs[supplierInvoiceNumber]["invoiceTotal"], invoicesForPOs[supplierInvoiceNumber]["reciptDate"]);
             }
 
             String poDate = DateTime.Parse(header.poDate).ToString("yyyy-MM-dd");
@@ -558,7 +556,7 @@ GROUP BY p.TransType, dd.myDate ";
 
                 double orderedPrice = totalCost - totalCostReceived;
                 String orderedPriceString = Math.Round(orderedPrice, 2).ToString();
-                String recivedPriceString = Math.Round(totalCostReceived, 2).ToString();
+                String receivedPriceString = Math.Round(totalCostReceived, 2).ToString();
 
                 if (partLogExists(header, orderNumber, "ORD"))
                     updatePartLog(header, orderNumber, accountCode, supplierName, poDate, "ORD", orderedLines.ToString(), orderedPriceString, supplierInvoiceNumberListString);
@@ -566,10 +564,10 @@ GROUP BY p.TransType, dd.myDate ";
                     createPartLog(header, orderNumber, accountCode, supplierName, poDate, "ORD", orderedLines.ToString(), orderedPriceString, supplierInvoiceNumberListString);
 
                 if (partLogExists(header, orderNumber, "REC"))
-                    updatePartLog(header, orderNumber,  accountCode, supplierName, poDate, "REC", receivedLines.ToString(), recivedPriceString, supplierInvoiceNumberListString);
+                    updatePartLog(header, orderNumber,  accountCode, supplierName, poDate, "REC", receivedLines.ToString(), receivedPriceString, supplierInvoiceNumberListString);
                 else if (receivedLines > 0)
                 {
-                    createPartLog(header, orderNumber, accountCode, supplierName, poDate, "REC", receivedLines.ToString(), recivedPriceString, supplierInvoiceNumberListString);
+                    createPartLog(header, orderNumber, accountCode, supplierName, poDate, "REC", receivedLines.ToString(), receivedPriceString, supplierInvoiceNumberListString);
                 }
             }
         }
@@ -849,16 +847,15 @@ Part_cc
                 {
                     OrderData_V2 listCollection = PCSoap.getPurchaseOrders(hash, purchaseOrderListId);
 
-                    foreach (var dataLine in listCollection.PODataLines_V2)
+                    foreach (PurchaseOrderData_V2 dataLine in listCollection.PODataLines_V2)
                     {
-                        PurchaseOrderData_V2 thisDataLine = dataLine;
-                        if (purchaseOrderLines.ContainsKey(thisDataLine.poID))
-                            purchaseOrderLines[thisDataLine.poID].Add(thisDataLine);
+                        if (purchaseOrderLines.ContainsKey(dataLine.poID))
+                            purchaseOrderLines[dataLine.poID].Add(dataLine);
                         else
                         {
                             List<PurchaseOrderData_V2> pos = new List<PurchaseOrderData_V2>();
-                            pos.Add(thisDataLine);
-                            purchaseOrderLines.Add(thisDataLine.poID, pos);
+                            pos.Add(dataLine);
+                            purchaseOrderLines.Add(dataLine.poID, pos);
                         }
                     }
 
@@ -866,9 +863,8 @@ Part_cc
                     {
                         updateZeroValuePartCCLnValues(header.quoteNr);
 
-                        foreach (PurchaseOrderData_V2 row in purchaseOrderLines[header.poID])
+                        foreach (PurchaseOrderData_V2 dataLine in purchaseOrderLines[header.poID])
                         {
-                            PurchaseOrderData_V2 dataLine = row;
                             writePurchaseOrderDataLine(header, dataLine, purchaseOrderLines[header.poID]);
                         }
 
@@ -910,12 +906,12 @@ from qtet where Part_CC = 'Y' and Est_no = {0}; ";
 (AAmt_Lbr + AAmt_FG + AAmt_Sub + AAmt_PM + AAmt_BM) as aSubTotal
 FROM QteTotal 
 WHERE EstNo = {0}";
-            var results2 = DB.select(AQESTTOTDatabase, sql, sqlNumber(quoteNumber));
-            if (results2.Count != 1)
+            var subTotals = DB.select(AQESTTOTDatabase, sql, sqlNumber(quoteNumber));
+            if (subTotals.Count != 1)
                 return;
 
-            String eSubTotal = results2[0]["eSubTotal"];
-            String aSubTotal = results2[0]["aSubTotal"];
+            String eSubTotal = subTotals[0]["eSubTotal"];
+            String aSubTotal = subTotals[0]["aSubTotal"];
 
             sql = @"update QteTotal set   EAmt_Parts = {0},
             EAmt_Tax1 = {1},
