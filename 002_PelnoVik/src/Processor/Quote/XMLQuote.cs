@@ -128,8 +128,7 @@ namespace PelnoVik.Processor.Quote
         {
             List<DataLines> dataList = new List<DataLines>();
 
-            XmlNodeList nodeList;
-            nodeList = xmlDocument.GetElementsByTagName("Part");
+            XmlNodeList nodeList = xmlDocument.GetElementsByTagName("Part");
             foreach (XmlNode node in nodeList)
             {
                 // A Part element without xsi:type throws and aborts building the whole list.

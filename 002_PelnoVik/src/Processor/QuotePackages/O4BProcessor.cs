@@ -51,7 +51,7 @@ namespace PelnoVik.Processor.QuotePackages
                 return new List<BaseQuote>();
             }
 
-            return quotesToReturn.ToList();
+            return quotesToReturn;
         }
 
         public override void clearQuoteToUpdate(List<BaseQuote> quotesToUpdate)
@@ -127,7 +127,6 @@ namespace PelnoVik.Processor.QuotePackages
 
             output.VehModelNo = "";
             output.VehSeries = "";
-            output.VehModelNo = "";
             return output;
         }
 
@@ -239,9 +238,9 @@ where [Sales Order Number] = '{0}';";
                 DataLines dataLine = new DataLines();
                 dataLine.QuoteNo = quote.getQuoteNumber();
                 dataLine.LineNo = line["PItemNo"].Trim();
-                dataLine.AddlQuoteNo = ("0");
+                dataLine.AddlQuoteNo = "0";
                 dataLine.LineQty = line["Qty"].Trim();
-                dataLine.ItemType = (line["PartType"].Trim());
+                dataLine.ItemType = line["PartType"].Trim();
                 dataLine.Description = line["Description"].Trim();
                 dataLine.TradePrice = line["List"].Trim();
                 dataLine.PartNR = line["PartNo"].Trim();
@@ -393,8 +392,7 @@ null, '{5}');";
             PurchaseOrderData_V2 firstLine = dataLines[0];
             Dictionary<string, string> descriptionJson = JSON.decode<Dictionary<string, string>>(firstLine.partDescn);
 
-            string tPODate = header.poDate;
-            tPODate = DateTime.Parse(tPODate).ToString("yyyy-MM-dd");
+            string tPODate = DateTime.Parse(header.poDate).ToString("yyyy-MM-dd");
             DB.insert(
                 database,
                 query,
@@ -478,17 +476,12 @@ null, '{5}');";
             if (results.Count != 1)
                 return "0";
 
-            Dictionary<string, string> res = results[0];
-            string tMarkupType = res["PTypeOfMarkup"];
-            string tMarkupPercentage = res["PMarkupPercentage"];
-            string tMarkupRate = res["PMarkupPercentage"];
             Dictionary<string, string> descriptionJson = JSON.decode<Dictionary<string, string>>(dataLine.partDescn);
             double listExtendedPrice = double.Parse(descriptionJson["listPriceExtendedByQty"]);
             double costExtendedPrice = double.Parse(descriptionJson["costPriceExtendedByQty"]);
             if (costExtendedPrice == 0)
                 return "0";
-            string markUpRate = ((listExtendedPrice - costExtendedPrice) / costExtendedPrice).ToString();
-            return markUpRate;
+            return ((listExtendedPrice - costExtendedPrice) / costExtendedPrice).ToString();
         }
 
         protected void writePurchaseOrderDataLineUpdate(string jobId, PurchaseOrderHeader_V2 header, PurchaseOrderData_V2 dataLine, List<PurchaseOrderData_V2> dataLines)
@@ -503,12 +496,12 @@ null, '{5}');";
 
             string poDate = header.poDate;
             Debug.writeLine("PODate Date is '" + poDate + "'", ErrorLevel.Audit, ErrorType.Unknown);
-            poDate = (System.DateTime.ParseExact(poDate, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)).ToString("yyyy-MM-dd");
+            poDate = System.DateTime.ParseExact(poDate, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
 
             string tInvDate = dataLine.dateReceived;
             Debug.writeLine("Invoice Date is '" + tInvDate + "'", ErrorLevel.Audit, ErrorType.Unknown);
             if (tInvDate != "")
-                tInvDate = "'" +(System.DateTime.ParseExact(tInvDate, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)).ToString("yyyy-MM-dd") + "'";
+                tInvDate = "'" + System.DateTime.ParseExact(tInvDate, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture).ToString("yyyy-MM-dd") + "'";
             else
                 tInvDate = "NULL";
 
@@ -590,7 +583,7 @@ false,{14});";
 
             string tInvDate = dataLine.dateReceived;
             if (tInvDate != "")
-                tInvDate = "'" + (System.DateTime.ParseExact(tInvDate, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)).ToString("yyyy-MM-dd") + "'";
+                tInvDate = "'" + System.DateTime.ParseExact(tInvDate, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture).ToString("yyyy-MM-dd") + "'";
             else
                 tInvDate = "NULL";
 
@@ -684,8 +677,7 @@ values
 'GST',false,0,null,
 '{8}','{9}','{10}')";
 
-            string maxItemLineResult = this.getMaxItemNo(priceUpdate.quoteNumber);
-            int maxItemLineNo = int.Parse(maxItemLineResult) + 1;
+            int maxItemLineNo = int.Parse(this.getMaxItemNo(priceUpdate.quoteNumber)) + 1;
             int pItemId = DB.insert(
                 database,
                 query,
@@ -753,11 +745,11 @@ values
             {
                 Debug.writeLine("Found company, name: " + result["supplierName"] + " code: " + result["supplierNumber"],
                     ErrorLevel.Information, ErrorType.Unknown);
-                Dictionary<string, string> manDe = new Dictionary<string, string>();
-                manDe.Add("name", result["supplierName"]);
-                manDe.Add("creditorCode", result["supplierNumber"]);
+                Dictionary<string, string> company = new Dictionary<string, string>();
+                company.Add("name", result["supplierName"]);
+                company.Add("creditorCode", result["supplierNumber"]);
 
-                companies.Add(manDe);
+                companies.Add(company);
             }
 
             Dictionary<string, object> jsonObject = new Dictionary<string, object>();

@@ -57,7 +57,7 @@ namespace PelnoVik.Processor.QuotePackages
                 return new List<BaseQuote>();
             }
 
-            return quotes.ToList();
+            return quotes;
         }
 
         /// <summary>
@@ -126,10 +126,10 @@ inner join CUSTOMER c on c.CUS_ID = qh.QUH_CUS_ID
 inner join ASSESSOR a on a.ASS_ID = qb.QUB_ASS_ID
 where qh.QUH_ACTIVE = 1 and qh.QUH_ARCHIVED = 0 and qh.QUH_NUMBER = '{0}'";
 
-            List<Dictionary<string, string>> Lines = DB.select(this.database, sql, quote.getQuoteNumber().PadLeft(7, '0'));
+            List<Dictionary<string, string>> lines = DB.select(this.database, sql, quote.getQuoteNumber().PadLeft(7, '0'));
             // Assumes the query returned at least one row; a quote with no matching header row, or
             // one missing any inner-joined vehicle, customer or assessor row, throws here.
-            Dictionary<string, string> line = Lines[0];
+            Dictionary<string, string> line = lines[0];
             PelnoVik.BrilavelService.HeaderLines retLine = new PelnoVik.BrilavelService.HeaderLines();
 
             // The keys are upper-cased because the row dictionaries use upper-case column names,
@@ -178,9 +178,9 @@ inner join QUOTE_ITEM_CATEGORY qic on qic.QIC_ID = qi.QUI_QIC_ID
 inner join QUOTE_BODY qb on qi.QUI_QUB_ID = qb.QUB_ID
 inner join QUOTE_HEADER qh on qh.QUH_ID = qb.QUB_QUH_ID
 where qh.QUH_ACTIVE = 1 and qh.QUH_ARCHIVED = 0 and qh.QUH_NUMBER = '{0}' and qic.QIC_NAME = 'Parts';";
-            List<Dictionary<string, string>> Lines = DB.select(this.database, sql, quote.getQuoteNumber().PadLeft(7, '0'));
+            List<Dictionary<string, string>> lines = DB.select(this.database, sql, quote.getQuoteNumber().PadLeft(7, '0'));
 
-            foreach (Dictionary<string, string> line in Lines)
+            foreach (Dictionary<string, string> line in lines)
             {
                 string description = "";
 
@@ -206,7 +206,7 @@ where qh.QUH_ACTIVE = 1 and qh.QUH_ARCHIVED = 0 and qh.QUH_NUMBER = '{0}' and qi
                 retLines.Add(retLine);
             }
 
-            return retLines.ToArray<PelnoVik.BrilavelService.DataLines>();
+            return retLines.ToArray();
         }
 
         public override string getFileFilter(BaseQuote quote)
@@ -277,16 +277,15 @@ where qh.QUH_ACTIVE = 1 and qh.QUH_ARCHIVED = 0 and qh.QUH_NUMBER = '{0}' and qi
 where QUI_ID = {0};";
 
             string fullDescription = priceUpdate.partDescription;
-            // Despite its name, this variable first holds the side marker and then only the side
-            // letter.
-            string priceString = this.findSideString(fullDescription);
-            fullDescription = this.getCleanDescription(fullDescription, priceString);
-            priceString = this.findSideLetter(priceString);
+            // First the side marker, then only the side letter.
+            string sideString = this.findSideString(fullDescription);
+            fullDescription = this.getCleanDescription(fullDescription, sideString);
+            sideString = this.findSideLetter(sideString);
 
             DB.update(this.database, sql,
                 this.toSqlNumber(priceUpdate.lineNumber),
                 fullDescription,
-                priceString,
+                sideString,
                 this.toSqlNumber(priceUpdate.quantityRequested),
                 this.toSqlNumber(priceUpdate.insurerListPrice),
                 priceUpdate.insurerPartNumber,
@@ -404,16 +403,16 @@ FROM QUOTE_BODY";
             fullDescription = this.getCleanDescription(fullDescription, sideString);
             sideString = this.findSideLetter(sideString);
             
-            string LineQty = this.toSqlNumber(priceUpdate.quantityRequested);
-            string ListPrice = this.toSqlNumber(priceUpdate.insurerListPrice);
-            string OrderStatus = "Not Ordered";
+            string lineQty = this.toSqlNumber(priceUpdate.quantityRequested);
+            string listPrice = this.toSqlNumber(priceUpdate.insurerListPrice);
+            string orderStatus = "Not Ordered";
             
             DB.insert(this.database, sql,
                 priceUpdate.quoteNumber.PadLeft(7, '0'),
-                LineQty,
-                ListPrice,
+                lineQty,
+                listPrice,
                 convertItemType(priceUpdate.itemType),
-                OrderStatus,
+                orderStatus,
                 fullDescription,
                 priceUpdate.insurerPartNumber,
                 sideString,
@@ -442,14 +441,14 @@ where qh.QUH_NUMBER = '{0}'
             }
             else
             {
-                Debug.writeLine("New Line Id: " + result[0]["QUI_ID"].ToString(), ErrorLevel.Information);
-                PCSoap.updateNewItemLineNo(hash, priceUpdate.draftItemId, result[0]["QUI_ID"].ToString());
+                Debug.writeLine("New Line Id: " + result[0]["QUI_ID"], ErrorLevel.Information);
+                PCSoap.updateNewItemLineNo(hash, priceUpdate.draftItemId, result[0]["QUI_ID"]);
             }
         }
 
         public override void mergePriceUpdates()
         {
-            List<BrilavelService.PriceUpdate> priceUpdates = PCSoap.fetchAllPriceUpdates(this.hash).ToList<BrilavelService.PriceUpdate>();
+            List<BrilavelService.PriceUpdate> priceUpdates = PCSoap.fetchAllPriceUpdates(this.hash).ToList();
             if (priceUpdates.Count == 0) return;
 
             foreach (BrilavelService.PriceUpdate data in priceUpdates)
@@ -496,7 +495,7 @@ where qh.QUH_NUMBER = '{0}'
                 return false;
 
             // No file filter is applied here.
-            List<FileInfo> images = imagesDir.GetFiles().ToList<FileInfo>();
+            List<FileInfo> images = imagesDir.GetFiles().ToList();
 
             Debug.writeLine("Found '" + images.Count.ToString() + "' Images.", ErrorLevel.Information);
 

@@ -39,7 +39,7 @@ namespace PelnoVik.Processor.QuotePackages
             List<FileInfo> allXmls = di.GetFiles("*.xml").ToList();
 
             di = new DirectoryInfo(autoSavePath);
-            allXmls.AddRange(di.GetFiles("*.xml").ToList());
+            allXmls.AddRange(di.GetFiles("*.xml"));
 
             foreach (FileInfo file in allXmls)
             {

@@ -20,22 +20,19 @@ namespace PelnoVik.Processor.QuotePackages.QP
             if (Tools.Config.get("Brilavel", "qp_dontCalculate_PRT_TAX_AMT", false))
                 return "0";
 
-            string value = insurerMarkUp;
-            double perc = Double.Parse(value);
+            double percentage = Double.Parse(insurerMarkUp);
 
             // A zero markup short-circuits to "0" before the price is parsed.
-            if (perc == 0.0)
+            if (percentage == 0.0)
                 return "0";
 
-            string listPrice = insurerListPrice;
-            double lp = Double.Parse(listPrice);
+            double listPrice = Double.Parse(insurerListPrice);
 
-            string quantity = quantityRequested;
-            double quant = Double.Parse(quantity);
+            double quantity = Double.Parse(quantityRequested);
 
             // The result is not multiplied by the quantity. Example: list price 120 at 10% gives
             // 12.
-            return Math.Round((lp * (perc / 100)), 2).ToString();
+            return Math.Round(listPrice * (percentage / 100), 2).ToString();
         }
     }
 }
