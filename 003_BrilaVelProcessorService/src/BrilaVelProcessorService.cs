@@ -81,8 +81,7 @@ namespace BrilaVelProcessorService
             if (thread == null)
             {
                 exit = false;
-                ThreadStart s = new ThreadStart(launchProcessor);
-                thread = new Thread(s);
+                thread = new Thread(new ThreadStart(launchProcessor));
                 thread.Start();
             }
         }

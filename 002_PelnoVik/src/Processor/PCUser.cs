@@ -74,10 +74,10 @@ namespace PelnoVik.Processor
                 Debug.writeLine("Requesting config for user '" + hash + "'", ErrorLevel.Notice);
                 return PCSoap.getConfig(hash);
             }
-            catch (Exception i)
+            catch (Exception ex)
             {
 
-                Debug.writeLine("Soap failed: ", ErrorLevel.Warning, i);
+                Debug.writeLine("Soap failed: ", ErrorLevel.Warning, ex);
                 // Null here means the remote call failed; getConfig then keeps the cached settings.
                 return null;
             }
