@@ -20,7 +20,7 @@ namespace PelnoVik.Tests
 
         static string output()
         {
-            return Path.Combine(TestFolder.root(), "001_BrilaVelProcessorDebug", "bin", "Debug", "net48");
+            return Path.Combine(TestFolder.root(), "BrilaVelProcessorDebug", "bin", "Debug", "net48");
         }
 
         static string install(string app, StandIn standIn, string settings)

@@ -29,7 +29,7 @@ namespace PelnoVik.Tests
             using (StandIn standIn = new StandIn(vendor))
             {
                 string service = TestFolder.create();
-                TestFolder.copyFolder(Path.Combine(TestFolder.root(), "003_BrilaVelProcessorService", "bin", "Debug", "net48"), service);
+                TestFolder.copyFolder(Path.Combine(TestFolder.root(), "BrilaVelProcessorService", "bin", "Debug", "net48"), service);
                 File.WriteAllText(Path.Combine(service, "BrilaVelProcessorService.cnf"), "Brilavel.soapUrl=" + standIn.soapUrl +
                     "\nBrilavel.clientHash1=svc-quotes\nBrilavel.clientHash2=svc-broken\nDebug.stream=1\nDebug.errorLevel=31\n");
                 string lockFile = Path.Combine(service, "service.lock");

@@ -92,7 +92,7 @@ ALTER SEQUENCE GEN_QUI_ID RESTART WITH 100;
             using (StandIn standIn = new StandIn(vendor))
             {
                 string app = TestFolder.create();
-                TestFolder.copyFolder(Path.Combine(TestFolder.root(), "001_BrilaVelProcessorDebug", "bin", "Debug", "net48"), app);
+                TestFolder.copyFolder(Path.Combine(TestFolder.root(), "BrilaVelProcessorDebug", "bin", "Debug", "net48"), app);
                 File.Copy(Path.Combine(app, "PelnoVik7.08.dll"), Path.Combine(standIn.dllFolder, "PelnoVik7.08.dll"));
                 File.WriteAllText(Path.Combine(app, "BrilaVelProcessorDebug.cnf"), "Brilavel.soapUrl=" + standIn.soapUrl + "\nBrilavel.clientHash=vqsigen\n" +
                     "Updater.url=" + standIn.httpUrl + "getDLL\nDebug.stream=8\nDebug.errorLevel=15\n");
