@@ -282,9 +282,9 @@ where [Sales Order Number] = '{0}';";
                         }
                     }
 
-                    foreach (PurchaseOrderHeader_V2 potoimport in poInfo.POHeaderLines_V2)
+                    foreach (PurchaseOrderHeader_V2 header in poInfo.POHeaderLines_V2)
                     {
-                        string jobId = this.getJobId(potoimport.quoteNr);
+                        string jobId = this.getJobId(header.quoteNr);
 
                         if(jobId == null)
                         {
@@ -292,39 +292,39 @@ where [Sales Order Number] = '{0}';";
                             jsonData.Add("hash", hash);
                             jsonData.Add("action", "sendQuoteMessage");
                             jsonData.Add("message", "noJob");
-                            jsonData.Add("quoteNumber", potoimport.quoteNr);
-                            jsonData.Add("poId", potoimport.poID);
+                            jsonData.Add("quoteNumber", header.quoteNr);
+                            jsonData.Add("poId", header.poID);
 
                             string message = JSON.encode(jsonData);
                             PCSoap.getWaitingPurchaseOrderList("JSON:" + message);
 
-                            Debug.writeLine("PO '" + potoimport.quoteNr + "' '" + potoimport.poID + "' Being Skipped for write because of missing Job Number", ErrorLevel.Notice, ErrorType.Unknown);
+                            Debug.writeLine("PO '" + header.quoteNr + "' '" + header.poID + "' Being Skipped for write because of missing Job Number", ErrorLevel.Notice, ErrorType.Unknown);
                             continue;
                         }
 
-                        if (!this.PurchaseOrderHeaderExists(jobId, potoimport, listDataLines[potoimport.poID]))
+                        if (!this.PurchaseOrderHeaderExists(jobId, header, listDataLines[header.poID]))
                         {
-                            this.writePurchaseOrderHeader(jobId, potoimport, listDataLines[potoimport.poID]);
+                            this.writePurchaseOrderHeader(jobId, header, listDataLines[header.poID]);
                         }
                         else
                         {
-                            this.writePurchaseOrderHeaderUpdate(jobId, potoimport, listDataLines[potoimport.poID]);
+                            this.writePurchaseOrderHeaderUpdate(jobId, header, listDataLines[header.poID]);
                         }
 
-                        foreach (PurchaseOrderData_V2 polIn in listDataLines[potoimport.poID])
+                        foreach (PurchaseOrderData_V2 dataLine in listDataLines[header.poID])
                         {
 
-                            if (!this.purchaseOrderDataLineExists(jobId, potoimport, polIn, listDataLines[potoimport.poID]))
+                            if (!this.purchaseOrderDataLineExists(jobId, header, dataLine, listDataLines[header.poID]))
                             {
-                                this.writePurchaseOrderDataLine(jobId, potoimport, polIn, listDataLines[potoimport.poID]);
+                                this.writePurchaseOrderDataLine(jobId, header, dataLine, listDataLines[header.poID]);
                             }
                             else
                             {
-                                this.writePurchaseOrderDataLineUpdate(jobId, potoimport, polIn, listDataLines[potoimport.poID]);
+                                this.writePurchaseOrderDataLineUpdate(jobId, header, dataLine, listDataLines[header.poID]);
                             } 
                         }
 
-                        PCSoap.purchaseOrderSynced(this.hash, potoimport.quoteNr);
+                        PCSoap.purchaseOrderSynced(this.hash, header.quoteNr);
                     }
                 }
 
