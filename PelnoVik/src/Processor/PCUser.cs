@@ -240,8 +240,7 @@ namespace PelnoVik.Processor
                 // The config ID chooses the processor; unlisted IDs fall to the default branch.
                 switch (this.quotePackage)
                 {
-                    // AQ
-                    case 2: filterPattern = data.ReserveSetting3;
+                    case AQProcessor.id: filterPattern = data.ReserveSetting3;
                         try
                         {
                             maxImages = int.Parse(data.ReserveSetting4);
@@ -251,21 +250,21 @@ namespace PelnoVik.Processor
                         processor = new AQProcessor(hash, databasePath, imagesPath, maxImages);
                         break;
 
-                    case 7: filterPattern = data.ReserveSetting3;
+                    case QPProcessor.id: filterPattern = data.ReserveSetting3;
                         try { maxImages = int.Parse(data.ReserveSetting4); }
                         catch (Exception e) { }
                         
                         processor = new QPProcessor(hash, databasePath, imagesPath, maxImages);
                         break;
-                    case 8:
+                    case VQSIGENProcessor.id:
                         filterPattern = data.ReserveSetting3;
                         try { maxImages = int.Parse(data.ReserveSetting4); }
                         catch (Exception e) { }
 
                         processor = new VQSIGENProcessor(hash, databasePath, imagesPath, maxImages);
                         break;
-                    case 9:
-                        // For ID 9 the filter comes from ReserveSetting1, not ReserveSetting3, and
+                    case XMLProcessor.id:
+                        // For the XML processor the filter comes from ReserveSetting1, not ReserveSetting3, and
                         // the parsed maxImages is not passed on.
                         filterPattern = data.ReserveSetting1;
                         try { maxImages = int.Parse(data.ReserveSetting4); }
@@ -274,17 +273,17 @@ namespace PelnoVik.Processor
                         processor = new XMLProcessor(hash, databasePath);
                         break;
 
-                    case 11:
+                    case O4BProcessor.id:
                         string pictureLocation = data.ReserveSetting1;
                         try { maxImages = int.Parse(data.ReserveSetting4); }
                         catch (Exception e) { }
 
                         processor = new O4BProcessor(hash, databasePath, pictureLocation, maxImages);
                         break;
-                    case 17:
+                    case CQProcessor.id:
                         try { maxImages = int.Parse(data.ReserveSetting4); }
                         catch (Exception e) { }
-                        // ID 17 passes the three reserve settings straight through and sets no
+                        // CQ passes the three reserve settings straight through and sets no
                         // filterPattern, so it stays null.
                         processor = new CQProcessor(hash, databasePath, data.ReserveSetting1, data.ReserveSetting2, data.ReserveSetting3, maxImages);
                         break;
