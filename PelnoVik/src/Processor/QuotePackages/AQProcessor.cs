@@ -316,7 +316,7 @@ WHERE Est_no = {0} AND Part_cc = 'Y';";
         protected bool partLogExists(PurchaseOrderHeader_V2 header, String orderNumber, String transactionType)
         {
             String partLogSQLExists = "SELECT * FROM PartLog where Est_no = {0} and OrderNo = {1} and TransType = '{2}'";
-            List<Dictionary<String, String>> results = DB.select(this.PartLogDatabase, partLogSQLExists, sqlNumber(header.quoteNr), orderNumber, sqlText(transactionType));
+            List<Dictionary<String, String>> results = DB.select(this.PartLogDatabase, partLogSQLExists, sqlNumber(header.quoteNr), orderNumber, transactionType);
             return results.Count > 0;
         }
 
@@ -331,7 +331,7 @@ VALUES
 ({0},{1},'{2}','{3}',
 '{4}','{5}','{6}',{7},
 {8},'{9}');";                                
-            DB.insert(this.PartLogDatabase, partLogSQLInsert, sqlNumber(header.quoteNr), orderNumber, sqlText(accountCode), sqlText(supplierName), sqlText(poDate), "PAR", sqlText(transactionType), purchaseOrderLineCount, totalCost, sqlText(supplierInvoiceNumberListString));
+            DB.insert(this.PartLogDatabase, partLogSQLInsert, sqlNumber(header.quoteNr), orderNumber, accountCode, supplierName, poDate, "PAR", transactionType, purchaseOrderLineCount, totalCost, supplierInvoiceNumberListString);
         }
 
         protected void updatePartLog(PurchaseOrderHeader_V2 header, String orderNumber, String accountCode, String supplierName, String poDate, String transactionType, String purchaseOrderLineCount, String totalCost, String supplierInvoiceNumberListString)
@@ -346,7 +346,7 @@ OrdQty = {5},
 InvTot = {6},
 sInvNum = '{7}'
 WHERE Est_No = {8} and OrderNo = {9} and TransType = '{4}' ";
-            DB.insert(this.PartLogDatabase, partLogSQLUpdate, sqlText(accountCode), sqlText(supplierName), sqlText(poDate), "PAR", sqlText(transactionType), purchaseOrderLineCount.ToString(), totalCost, sqlText(supplierInvoiceNumberListString), sqlNumber(header.quoteNr), orderNumber);
+            DB.insert(this.PartLogDatabase, partLogSQLUpdate, accountCode, supplierName, poDate, "PAR", transactionType, purchaseOrderLineCount.ToString(), totalCost, supplierInvoiceNumberListString, sqlNumber(header.quoteNr), orderNumber);
         }
         protected void updateOVD(PurchaseOrderHeader_V2 header, String poDate, string supplierName)
         {
@@ -419,7 +419,7 @@ GROUP BY p.TransType, dd.myDate ";
                         Part_return_date = IIF('{7}' = 'NULL', NULL, '{7}')
                     where Est_no = {4}";
 
-            DB.update(this.AQQTEDatabase, ovdSQLUpdate, sqlText(poDate), sqlText(maxLengthString(supplierName, 30)), itemReturnQty.ToString(), receivedDate, sqlNumber(header.quoteNr), orderedQty.ToString(), returnedQty.ToString(), returnedDate);
+            DB.update(this.AQQTEDatabase, ovdSQLUpdate, poDate, maxLengthString(supplierName, 30), itemReturnQty.ToString(), receivedDate, sqlNumber(header.quoteNr), orderedQty.ToString(), returnedQty.ToString(), returnedDate);
         }
 
         private void writePurchaseOrderHeader(PurchaseOrderHeader_V2 header, List<PurchaseOrderData_V2> dataLines)
@@ -583,7 +583,7 @@ GROUP BY p.TransType, dd.myDate ";
             String sql = @"SELECT Est_no FROM JobPart 
                                 where Est_no = {0} and (invc_no = '{1}' or invc_no = '{2}');";
 
-            List<Dictionary<String, String>> results = DB.select(InvoiceDatabase, sql, sqlNumber(quoteNumber), sqlText(supplierInvoiceNumber), sqlText(modSupplierInvoiceNumber));
+            List<Dictionary<String, String>> results = DB.select(InvoiceDatabase, sql, sqlNumber(quoteNumber), supplierInvoiceNumber, modSupplierInvoiceNumber);
 
             return results.Count > 0;
         }
@@ -614,7 +614,7 @@ VALUES
             if (supplierInvoiceNumber.Length > 12)
                 supplierInvoiceNumber = supplierInvoiceNumber.Substring(0, 12);
 
-            DB.insert(InvoiceDatabase, sql, sqlNumber(quoteNumber), jobNumber, sqlText(companyName), buyPrice, listPrice, sqlText(supplierInvoiceNumber), sqlText(invoiceDate), invoiceTotal);
+            DB.insert(InvoiceDatabase, sql, sqlNumber(quoteNumber), jobNumber, companyName, buyPrice, listPrice, supplierInvoiceNumber, invoiceDate, invoiceTotal);
         }
 
         private void updateInvoice(String quoteNumber, String supplierInvoiceNumber, String listPrice, String buyPrice, String invoiceTotal, String invoiceDate)
@@ -627,7 +627,7 @@ VALUES
                                                 InvTot = {2}, 
                                                 Invd_d = '{5}' 
                                     where Est_no = {3} and Invc_no = '{4}';";
-            DB.update(InvoiceDatabase, sql, buyPrice, listPrice, invoiceTotal, sqlNumber(quoteNumber), sqlText(supplierInvoiceNumber), sqlText(invoiceDate));
+            DB.update(InvoiceDatabase, sql, buyPrice, listPrice, invoiceTotal, sqlNumber(quoteNumber), supplierInvoiceNumber, invoiceDate);
         }
 
         protected void addQuotePackageStatusFlag(String poId, String draftId, String draftItemId, String status, String oldStatus)
@@ -808,7 +808,7 @@ Part_rec_qty = {5},
 Part_ord_cred = '{7}'
 WHERE Est_no = {0} and LnSeq = {1}";
 
-                DB.update(AQQTETDatabase, sql, sqlNumber(dataLine.quoteNr), sqlNumber(dataLine.LineNo), sqlText(poDate), itemStatus, sqlNumber(dataLine.partCost), sqlNumber(dataLine.qtySupplied), sqlText(ordNote), sqlText(extraData["accountCode"]));
+                DB.update(AQQTETDatabase, sql, sqlNumber(dataLine.quoteNr), sqlNumber(dataLine.LineNo), poDate, itemStatus, sqlNumber(dataLine.partCost), sqlNumber(dataLine.qtySupplied), ordNote, extraData["accountCode"]);
                 this.addQuotePackageStatusFlag(dataLine.poID, null, extraData["draftItemID"], getLineStatus(dataLine), extraData["lastQuotePackageStatusFlag"]);
             }
             else
@@ -981,7 +981,7 @@ where Est_no = {1}";
 where Est_no = {5} and LnSeq = {6}";
 
 
-                DB.update(AQQTETDatabase, sql, sqlText(maxLengthString(priceUpdate.insurerPartNumber, 20)), sqlNumber(priceUpdate.quantityRequested), partTotal, adPartAmt, sqlNumber(listPrice), sqlNumber(priceUpdate.quoteNumber), sqlNumber(priceUpdate.lineNumber), sqlText(maxLengthString(priceUpdate.partDescription, 50)), sqlNumber(priceUpdate.costPrice), sqlText(priceUpdate.partRemarks), sqlNumber(priceUpdate.insurerMarkUp), tradeOrCost);
+                DB.update(AQQTETDatabase, sql, maxLengthString(priceUpdate.insurerPartNumber, 20), sqlNumber(priceUpdate.quantityRequested), partTotal, adPartAmt, sqlNumber(listPrice), sqlNumber(priceUpdate.quoteNumber), sqlNumber(priceUpdate.lineNumber), maxLengthString(priceUpdate.partDescription, 50), sqlNumber(priceUpdate.costPrice), priceUpdate.partRemarks, sqlNumber(priceUpdate.insurerMarkUp), tradeOrCost);
                 this.addQuotePackageStatusFlag(null, priceUpdate.draftId, priceUpdate.draftItemId, getLineStatus(priceUpdate), priceUpdate.lastQuotePackageStatusFlag);
             }
             else
@@ -1041,9 +1041,9 @@ VALUES
     {9},{11})";
 
             DB.insert(AQQTETDatabase, sql, 
-                sqlNumber(priceUpdate.quoteNumber), sqlText(maxLengthString(priceUpdate.partDescription, 50)), sqlText(maxLengthString(priceUpdate.insurerPartNumber, 20)),
+                sqlNumber(priceUpdate.quoteNumber), maxLengthString(priceUpdate.partDescription, 50), maxLengthString(priceUpdate.insurerPartNumber, 20),
                 sqlNumber(quantity), partTotal, adPartAmt,
-                sqlNumber(listPrice), maxPartCCLEverUsed, sqlText(priceUpdate.accountCode),
+                sqlNumber(listPrice), maxPartCCLEverUsed, priceUpdate.accountCode,
                 sqlNumber(partCost), tradeOrCost, sqlNumber(priceUpdate.insurerMarkUp), stockDeliverStatus);
 
             sql = "SELECT LnSeq from qtet where Part_cc_ln = {0} and Est_no = {1}";
@@ -1081,11 +1081,6 @@ VALUES
         protected String clean(String value)
         {
             return value.Replace("'","");
-        }
-
-        private String sqlText(String value)
-        {
-            return value;
         }
 
         private String sqlNumber(String value)
