@@ -21,7 +21,7 @@ namespace PelnoVik
             Debug.writeLine("Found " + dlls.Count() + " Dlls", ErrorLevel.Information, ErrorType.Debugging);
 
             float maxVersion = 0;
-            string pathToMaxDll = path + "\\PelnoVik.dll";
+            string maxDll = "";
 
             foreach (string dll in dlls)
             {
@@ -32,10 +32,11 @@ namespace PelnoVik
                 if (floatVersion > maxVersion)
                 {
                     maxVersion = floatVersion;
-                    pathToMaxDll = dll;
+                    maxDll = version;
                 }
             }
 
+            string pathToMaxDll = path + "\\PelnoVik" + maxDll + ".dll";
             Debug.writeLine("Found max DLL" + pathToMaxDll, ErrorLevel.Information, ErrorType.Debugging);
             return pathToMaxDll;
             

@@ -112,15 +112,18 @@ namespace PelnoVik.Tests
         }
 
         /// <summary>
-        /// A PelnoVik of a later version that only leaves a mark when its pass runs.
+        /// A PelnoVik of a later version that only leaves a mark when its pass runs. It is built as
+        /// PelnoVik.dll, as a real build is, so its assembly name is that of the loaded PelnoVik.
         /// </summary>
         static void compileLaterVersion(string path)
         {
-            CompilerParameters parameters = new CompilerParameters(new[] { "System.dll" }, path);
+            string built = Path.Combine(TestFolder.create(), "PelnoVik.dll");
+            CompilerParameters parameters = new CompilerParameters(new[] { "System.dll" }, built);
             CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
                 "namespace PelnoVik { public class BrilaVelProcessorMain { public static string getVersion() { return \"7.09\"; }" +
                 " public void processSingle() { System.IO.File.WriteAllText(\"ran-7.09\", \"\"); } } }");
             Assert.Empty(results.Errors);
+            File.Copy(built, path);
         }
 
         [Fact]
